@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using NetKernel;
+using static GALMEZA.NetKernel;
 using System.IO;
 using System.Windows.Forms;
 using System.Xml.Serialization;
@@ -288,7 +288,7 @@ namespace GALMEZA.Counter
         /// <summary>
         /// Обработчик - получение пакетов.
         /// </summary>
-        public NetKernel.OnEvent OnEvent
+        public OnEvent OnEvent
         {
             set { onEvent = value; }
         }

@@ -1,5 +1,5 @@
 using System;
-using GALMEZA.NetKernel;
+using static GALMEZA.NetKernel;
 
 namespace GALMEZA.Counter {
     /// <summary>

@@ -1,5 +1,5 @@
 using System;
-using NetKernel;
+using static GALMEZA.NetKernel;
 
 namespace GALMEZA.Counter
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using NetKernel;
+using static GALMEZA.NetKernel;
 
 namespace GALMEZA.Counter
 {

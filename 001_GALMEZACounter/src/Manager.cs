@@ -1,5 +1,5 @@
 using System;
-using NetKernel;
+using static GALMEZA.NetKernel;
 using System.IO;
 using System.Xml;
 using System.Timers;

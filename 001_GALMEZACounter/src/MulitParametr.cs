@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using NetKernel;
+using static GALMEZA.NetKernel;
 
 namespace GALMEZA.Counter
 {

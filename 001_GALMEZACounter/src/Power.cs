@@ -1,6 +1,6 @@
 using System;
 using System.Globalization;
-using NetKernel;
+using static GALMEZA.NetKernel;
 
 namespace GALMEZA.Counter
 {

@@ -1,4 +1,4 @@
-using NetKernel;
+using static GALMEZA.NetKernel;
 
 namespace GALMEZA.Counter
 {

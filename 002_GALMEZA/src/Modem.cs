@@ -1,6 +1,6 @@
 using System;
 using System.Text;
-using NetKernel;
+using static GALMEZA.NetKernel;
 
 namespace GALMEZA
 {

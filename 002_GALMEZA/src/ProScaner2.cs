@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using NetKernel;
+using static GALMEZA.NetKernel;
 using System.IO.Ports;
 
 namespace GALMEZA

@@ -341,15 +341,21 @@ namespace GALMEZA
     }
 
     /// <summary>
-    /// Windows high-resolution counter used by the millisecond Fetch; the frequency is read once in
-    /// the constructor.
+    /// High-resolution counter used by the millisecond Fetch; the frequency is read once in
+    /// the constructor. Stopwatch gives it on every platform, Mono on Linux included.
     /// </summary>
     public static class Performance
     {
-        [DllImport("kernel32.dll")]
-        extern public static int QueryPerformanceFrequency(out long frequency);
+        public static int QueryPerformanceFrequency(out long frequency)
+        {
+            frequency = System.Diagnostics.Stopwatch.Frequency;
+            return 1;
+        }
 
-        [DllImport("kernel32.dll")]
-        extern public static int QueryPerformanceCounter(out long counter);
+        public static int QueryPerformanceCounter(out long counter)
+        {
+            counter = System.Diagnostics.Stopwatch.GetTimestamp();
+            return 1;
+        }
     }
 }

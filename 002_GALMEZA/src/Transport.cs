@@ -1,5 +1,5 @@
 #region
-using NetKernel;
+using static GALMEZA.NetKernel;
 using System;
 using System.Collections.Generic;
 #endregion
