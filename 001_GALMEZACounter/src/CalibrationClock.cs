@@ -12,7 +12,7 @@ namespace GALMEZA.Counter
 			{
 				if (EnableWrite)
 				{
-					if (Result == StatesResult.Result_Ok)
+					if (Result == StatesResult.Правильный)
 					{
 						ClearValueFromRead();
 						// "Y" at offset 6 means the value was written; either way, offset 7 holds
@@ -31,7 +31,7 @@ namespace GALMEZA.Counter
 			}
 			catch (Exception ex)
 			{
-				Log.Message(LogLevel.ERROR, "CalibrationClock::Computing() error: " + ex.Message);
+				Log.Message(LogLevel.Error, "CalibrationClock::Computing() error: " + ex.Message);
 			}	
 		}
 

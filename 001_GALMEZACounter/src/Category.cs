@@ -12,7 +12,7 @@ namespace GALMEZA.Counter
 			{
 				if (EnableRead)
 				{
-					if (Result == StatesResult.Result_Ok)
+					if (Result == StatesResult.Правильный)
 					{
 						// Category is the two characters at offset 5.
 						string s = Answer.Substring(5, 2);
@@ -22,7 +22,7 @@ namespace GALMEZA.Counter
 			}
 			catch (Exception ex)
 			{
-				Log.Message(LogLevel.ERROR, "Category::Computing() error: " + ex.Message);
+				Log.Message(LogLevel.Error, "Category::Computing() error: " + ex.Message);
 			}
 		}
 

@@ -78,7 +78,7 @@ namespace GALMEZA.Counter
         /// <summary>
         /// Текущее состояние чтения/записи.
         /// </summary>
-        private NameData stateData = null;
+        private NameData stateData;
 
         /// <summary>
         /// Выбранный счетчик.
@@ -491,7 +491,7 @@ namespace GALMEZA.Counter
             // empty. The same address is never added twice, because AddDevice rejects duplicates.
             if (enableSearchDevice)
             {
-                if (version.Result == StatesResult.Computing_is_OK)
+                if (version.Result == StatesResult.Правильный)
                 {
                     if (version.ListValueRead.Count == 5)
                     {
@@ -590,12 +590,12 @@ namespace GALMEZA.Counter
                         {
                             find = true;
 
-                            if (listOfDevice[i].identity.Result == StatesResult.Computing_is_OK)
+                            if (listOfDevice[i].identity.Result == StatesResult.Правильный)
                             {
                                 listOfDevice[i].DeviceName = listOfDevice[i].identity.GetValueFromRead(0);
                             }
 
-                            if (listOfDevice[i].fieldSerialNumber.Result == StatesResult.Computing_is_OK)
+                            if (listOfDevice[i].fieldSerialNumber.Result == StatesResult.Правильный)
                             {
                                 listOfDevice[i].SerialNumber = listOfDevice[i].fieldSerialNumber.GetValueFromRead(0);
                             }
@@ -604,20 +604,20 @@ namespace GALMEZA.Counter
                             // reply overrides the one read from the serial-number field.
                             if (listOfDevice[i].IsART() == false)
                             {
-                                if (listOfDevice[i].identity.Result == StatesResult.Computing_is_OK)
+                                if (listOfDevice[i].identity.Result == StatesResult.Правильный)
                                 {
                                     listOfDevice[i].SerialNumber = listOfDevice[i].identity.SerialNumber;
                                 }
                             }
 
-                            if (listOfDevice[i].tarifAreaPlan.Result == StatesResult.Computing_is_OK)
+                            if (listOfDevice[i].tarifAreaPlan.Result == StatesResult.Правильный)
                             {
                                 listOfDevice[i].Tarifplan = listOfDevice[i].tarifAreaPlan.Tarifplan;
 
                                 listOfDevice[i].shedule.Tarifplan = listOfDevice[i].Tarifplan;
                             }
 
-                            if (listOfDevice[i].tarifChange.Result == StatesResult.Computing_is_OK)
+                            if (listOfDevice[i].tarifChange.Result == StatesResult.Правильный)
                             {
                                 listOfDevice[i].EnableTarifAssignment = true;
                                 listOfDevice[i].TarifAssignment = listOfDevice[i].tarifChange.TarifAssignment;
@@ -629,7 +629,7 @@ namespace GALMEZA.Counter
                             // "F" turns the multi-tariff mode on and "O" turns it off. Any other
                             // value keeps the previous mode but still copies it to the schedule
                             // and weekend fields.
-                            if (listOfDevice[i].oneTarif_1.Result == StatesResult.Computing_is_OK)
+                            if (listOfDevice[i].oneTarif_1.Result == StatesResult.Правильный)
                             {
                                 if (listOfDevice[i].oneTarif_1.EnableOneTarif == "F")
                                 {
@@ -644,7 +644,7 @@ namespace GALMEZA.Counter
                                 listOfDevice[i].Weekend.EnableMultiTarif = listOfDevice[i].EnableMultiTarif;
                             }
 
-                            if (listOfDevice[i].oneTarif_4.Result == StatesResult.Computing_is_OK)
+                            if (listOfDevice[i].oneTarif_4.Result == StatesResult.Правильный)
                             {
                                 if (listOfDevice[i].oneTarif_4.EnableOneTarif == "F")
                                 {
@@ -664,7 +664,7 @@ namespace GALMEZA.Counter
                             // every later SetWritingField on this device.
                             if (listOfDevice[i].openChannel.EnableRead)
                             {
-                                if (listOfDevice[i].openChannel.Result == StatesResult.Computing_is_OK)
+                                if (listOfDevice[i].openChannel.Result == StatesResult.Правильный)
                                 {
                                     listOfDevice[i].IsOpenWrite = true;
                                 }
@@ -679,7 +679,7 @@ namespace GALMEZA.Counter
                             {
                                 listOfDevice[i].newPassword.EnableWrite = false;
 
-                                if (listOfDevice[i].newPassword.Result == StatesResult.Computing_is_OK)
+                                if (listOfDevice[i].newPassword.Result == StatesResult.Правильный)
                                 {
                                     if (listOfDevice[i].newPassword.CountWrite > 0)
                                     {
@@ -699,7 +699,7 @@ namespace GALMEZA.Counter
                             {
                                 listOfDevice[i].newAddress.EnableWrite = false;
 
-                                if (listOfDevice[i].newAddress.Result == StatesResult.Computing_is_OK)
+                                if (listOfDevice[i].newAddress.Result == StatesResult.Правильный)
                                 {
                                     if (listOfDevice[i].newAddress.CountWrite > 0)
                                     {
@@ -730,7 +730,7 @@ namespace GALMEZA.Counter
                                  // discarded.
                                  listOfDevice[i].changePasswordWrite.EnableWrite = false;
 
-                                if (listOfDevice[i].changePasswordWrite.Result == StatesResult.Computing_is_OK && listOfDevice[i].changePasswordWrite.CountWrite > 0)
+                                if (listOfDevice[i].changePasswordWrite.Result == StatesResult.Правильный && listOfDevice[i].changePasswordWrite.CountWrite > 0)
                                 {
                                     listOfDevice[i].PasswordOpenChannel = listOfDevice[i].changePasswordWrite.NewPassword;
                                     listOfDevice[i].changePasswordWrite.OldPassword=listOfDevice[i].changePasswordWrite.NewPassword;
@@ -747,7 +747,7 @@ namespace GALMEZA.Counter
                                 // On failure the pending group password is discarded.
                                 listOfDevice[i].changePasswordGroup.EnableWrite = false;
 
-                                if (listOfDevice[i].changePasswordGroup.Result == StatesResult.Computing_is_OK && listOfDevice[i].changePasswordGroup.CountWrite > 0)
+                                if (listOfDevice[i].changePasswordGroup.Result == StatesResult.Правильный && listOfDevice[i].changePasswordGroup.CountWrite > 0)
                                 {
                                     listOfDevice[i].PasswordWriteGroup = listOfDevice[i].changePasswordGroup.OldPassword;
                                     ChangeDeviceGroupPassword(i, listOfDevice[i].PasswordWriteGroup);
@@ -828,7 +828,7 @@ namespace GALMEZA.Counter
         {
             // Pending packets are removed only when the field did not compute OK. The check that
             // turns custom reading off runs in every case.
-            if (field.Result != StatesResult.Computing_is_OK)
+            if (field.Result != StatesResult.Правильный)
             {
                 if (NetKernel.SendQueuePacks.Count > 0)
                 {
@@ -1076,7 +1076,7 @@ namespace GALMEZA.Counter
             version.DefaultPack = pack;
             if (enableTestConnectDevice)
             {
-                if (version.Result == StatesResult.Computing_is_OK)
+                if (version.Result == StatesResult.Правильный)
                 {
                     if (version.ListValueRead.Count == 5)
                     {

@@ -42,7 +42,7 @@ namespace GALMEZA.Counter
                 summaI = 0;
                 summaV = 0;
 
-                if (Result == StatesResult.READ_OK)
+                if (Result == StatesResult.Правильный)
                 {
                     if (this.Ver == CounterVersion._A)
                     {
@@ -72,7 +72,7 @@ namespace GALMEZA.Counter
             }
             catch (Exception ex)
             {
-                Log.Message(LogLevel.ERROR, "Current::Computing() error: " + ex.Message);
+                Log.Message(LogLevel.Error, "Current::Computing() error: " + ex.Message);
             }
         }
 

@@ -20,7 +20,7 @@ namespace GALMEZA.Counter
 			{
 				if (EnableRead)
 				{
-					if (Result == StatesResult.Result_Ok)
+					if (Result == StatesResult.Правильный)
 					{
 						//<STX>3092200091649275180103102CRC<ETX>
 						string s = Answer.Substring(6, 13);
@@ -33,14 +33,14 @@ namespace GALMEZA.Counter
 						// The layout is weekday, then hours, minutes, seconds, day, month and
 						// year. The weekday is only range-checked; the one shown comes from the
 						// date itself.
-						if (!((int.TryParse(s.Substring(0, 1), out v)) && (0 <= v && v < 8))) { Result = StatesResult.Error_Value; } //Число_Недели от 0 до 7
-						if ((int.TryParse(s.Substring(1, 2), out v)) && (0 <= v && v < 24)) { hi = v; } else { Result = StatesResult.Error_Value; }
-						if ((int.TryParse(s.Substring(3, 2), out v)) && (0 <= v && v < 60)) { ei = v; } else { Result = StatesResult.Error_Value; }
-						if ((int.TryParse(s.Substring(5, 2), out v)) && (0 <= v && v < 60)) { mi = v; } else { Result = StatesResult.Error_Value; }
-						if ((int.TryParse(s.Substring(7, 2), out v)) && (0 < v && v < 32)) { di = v; } else { Result = StatesResult.Error_Value; }
-						if ((int.TryParse(s.Substring(9, 2), out v)) && (0 < v && v < 13)) { moi = v; } else { Result = StatesResult.Error_Value; }
-						if ((int.TryParse(s.Substring(11, 2), out v))) { yi = (2000 + v); } else { Result = StatesResult.Error_Value; }
-						if (Result == StatesResult.Result_Ok)
+						if (!((int.TryParse(s.Substring(0, 1), out v)) && (0 <= v && v < 8))) { Result = StatesResult.Неправильный; } //Число_Недели от 0 до 7
+						if ((int.TryParse(s.Substring(1, 2), out v)) && (0 <= v && v < 24)) { hi = v; } else { Result = StatesResult.Неправильный; }
+						if ((int.TryParse(s.Substring(3, 2), out v)) && (0 <= v && v < 60)) { ei = v; } else { Result = StatesResult.Неправильный; }
+						if ((int.TryParse(s.Substring(5, 2), out v)) && (0 <= v && v < 60)) { mi = v; } else { Result = StatesResult.Неправильный; }
+						if ((int.TryParse(s.Substring(7, 2), out v)) && (0 < v && v < 32)) { di = v; } else { Result = StatesResult.Неправильный; }
+						if ((int.TryParse(s.Substring(9, 2), out v)) && (0 < v && v < 13)) { moi = v; } else { Result = StatesResult.Неправильный; }
+						if ((int.TryParse(s.Substring(11, 2), out v))) { yi = (2000 + v); } else { Result = StatesResult.Неправильный; }
+						if (Result == StatesResult.Правильный)
 						{
 							// Impossible dates still throw here, and the outer catch only logs
 							// them, so no value is added.
@@ -66,7 +66,7 @@ namespace GALMEZA.Counter
 			}
 			catch (Exception ex)
 			{
-				Log.Message(LogLevel.ERROR, "DateCreate::Computing() error: " + ex.Message);
+				Log.Message(LogLevel.Error, "DateCreate::Computing() error: " + ex.Message);
 			}
 		}
 

@@ -16,7 +16,7 @@ namespace GALMEZA.Counter
         /// The parameter file's first line must equal this text exactly, or the file is rejected.
         /// </summary>
         private const string FileParamsDataVersion = "[Data file for ArtSchetchik version 1]";
-        private DeviceClass deviceClass = DeviceClass.Undef; //Обозначаетмые ART Seb или Undef
+        private DeviceClass deviceClass = DeviceClass.notSet; //Обозначаетмые ART Seb или Undef
         public DeviceClass DeviceClass { get { return this.deviceClass; } }
         private string passwordAndAddress;
         private string plantNumber;
@@ -552,7 +552,7 @@ namespace GALMEZA.Counter
         public bool IsART()
         {   bool art = false;
             // The first call changes state: from then on deviceClass is no longer Undef.
-            if (deviceClass == DeviceClass.Undef)
+            if (deviceClass == DeviceClass.notSet)
             {
                 if (counterType == CounterTypeV.T ||
                     counterType == CounterTypeV.U ||

@@ -21,8 +21,8 @@ namespace GALMEZA.Counter
         public double Active { get { return A; } set { A = value; } }
         public double Reactive { get { return R; } set { R = value; } }
         public int Tarif { get { return tarif; } }
-        public string ActiveS { get { if (result == NetKernel.StatesResult.OK) { if (format != null) { return A.ToString(format); } return A.ToString(); } return NetKernel.ResultToString(result); } }
-        public string ReactiveS { get { if (result == NetKernel.StatesResult.OK) { if (format != null) { return R.ToString(format); } return R.ToString(); } return NetKernel.ResultToString(result); } }
+        public string ActiveS { get { if (result == NetKernel.StatesResult.Правильный) { if (format != null) { return A.ToString(format); } return A.ToString(); } return NetKernel.ResultToString(result); } }
+        public string ReactiveS { get { if (result == NetKernel.StatesResult.Правильный) { if (format != null) { return R.ToString(format); } return R.ToString(); } return NetKernel.ResultToString(result); } }
         private int index;
         public int Index { get { return index; } set { index = value; } }
 
@@ -142,7 +142,7 @@ namespace GALMEZA.Counter
                 double ia = 0;
                 double ir = 0;
 
-                if (this.Result == NetKernel.StatesResult.OK)
+                if (this.Result == NetKernel.StatesResult.Правильный)
                 {
                     index++;
                     // Расчет
@@ -176,7 +176,7 @@ namespace GALMEZA.Counter
                         }
                         else
                         {
-                            this.Result = NetKernel.StatesResult.Error;
+                            this.Result = NetKernel.StatesResult.Неправильный;
                             ia = 0;
                         }
                         // Reactive
@@ -187,14 +187,14 @@ namespace GALMEZA.Counter
                         }
                         else
                         {
-                            this.Result = NetKernel.StatesResult.Error;
+                            this.Result = NetKernel.StatesResult.Неправильный;
                             ir = 0;
                         }
                         // A value that fails to parse adds 0 to the sums, but the entry is still
                         // listed with the Error result.
                         summaA += ia;
                         summaR += ir;
-                        if (this.Result == NetKernel.StatesResult.OK)
+                        if (this.Result == NetKernel.StatesResult.Правильный)
                         {
                             EM em = new EM(phase, ia, ir, this.format, this.Result);
                             em.Date = this.DateTime;
@@ -218,7 +218,7 @@ namespace GALMEZA.Counter
                         }
                         else
                         {
-                            this.Result = NetKernel.StatesResult.Error;
+                            this.Result = NetKernel.StatesResult.Неправильный;
                             ia = 0;
                         }
 
@@ -227,7 +227,7 @@ namespace GALMEZA.Counter
                         {
                             // Active
                             summaA += ia;
-                            if (this.Result == NetKernel.StatesResult.OK)
+                            if (this.Result == NetKernel.StatesResult.Правильный)
                             {
                                 EM em = new EM(phase, ia, 0, this.format, this.Result);
                                 em.Date = this.DateTime;
@@ -244,7 +244,7 @@ namespace GALMEZA.Counter
                         {
                             // Reactive
                             summaR += ia;
-                            if (this.Result == NetKernel.StatesResult.OK)
+                            if (this.Result == NetKernel.StatesResult.Правильный)
                             {
                                 EM em = new EM(phase, 0, ia, this.format, this.Result);
                                 em.Date = this.DateTime;
@@ -350,7 +350,7 @@ namespace GALMEZA.Counter
                 double ia = 0;
 
                 #region Result == OK
-                if (this.Result == NetKernel.StatesResult.OK)
+                if (this.Result == NetKernel.StatesResult.Правильный)
                 {
                     index++;
                     // Расчет
@@ -369,11 +369,11 @@ namespace GALMEZA.Counter
                     }
                     else
                     {
-                        this.Result = NetKernel.StatesResult.Error;
+                        this.Result = NetKernel.StatesResult.Неправильный;
                         ia = 0;
                     }
                     summaA += ia;
-                    if (this.Result == NetKernel.StatesResult.OK)
+                    if (this.Result == NetKernel.StatesResult.Правильный)
                     {
                         AddValueToRead(ia.ToString(this.format));
                     }
@@ -474,7 +474,7 @@ namespace GALMEZA.Counter
                 em.Index = days;
 
                 #region Result == OK
-                if (this.Result == NetKernel.StatesResult.OK)
+                if (this.Result == NetKernel.StatesResult.Правильный)
                 {
                     index++;
                     // Расчет
@@ -510,7 +510,7 @@ namespace GALMEZA.Counter
                             }
                             else
                             {
-                                this.Result = NetKernel.StatesResult.Error;
+                                this.Result = NetKernel.StatesResult.Неправильный;
                                 ia = 0;
                             }
                             // Reactive
@@ -521,7 +521,7 @@ namespace GALMEZA.Counter
                             }
                             else
                             {
-                                this.Result = NetKernel.StatesResult.Error;
+                                this.Result = NetKernel.StatesResult.Неправильный;
                                 ir = 0;
                             }
 
@@ -544,7 +544,7 @@ namespace GALMEZA.Counter
                             }
                             else
                             {
-                                this.Result = NetKernel.StatesResult.Error;
+                                this.Result = NetKernel.StatesResult.Неправильный;
                                 ia = 0;
                             }
                             ir = 0;
@@ -561,7 +561,7 @@ namespace GALMEZA.Counter
                     {
                         // Only the field's Result changes; em keeps the OK it was created with and
                         // zero energy.
-                        Result = NetKernel.StatesResult.Error;
+                        Result = NetKernel.StatesResult.Неправильный;
                     }
                 }
                 #endregion
@@ -573,7 +573,7 @@ namespace GALMEZA.Counter
                         // energy, so missing data shows as 0 rather than an error.
                         if (Answer.Contains("N"))
                         {
-                            em.Result = NetKernel.StatesResult.OK;
+                            em.Result = NetKernel.StatesResult.Правильный;
                             em.Active = 0;
                             em.Reactive = 0;
                         }

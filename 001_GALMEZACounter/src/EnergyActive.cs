@@ -48,7 +48,7 @@ namespace GALMEZA.Counter
             {
                 double a = 0;
                 double r = 0;
-                if (Result == NetKernel.StatesResult.successful)
+                if (Result == NetKernel.StatesResult.Правильный)
                 {
                     index++;
 
@@ -73,7 +73,7 @@ namespace GALMEZA.Counter
                             a = ener * scale;
                         else
                         {
-                            Result = NetKernel.StatesResult.DataError;
+                            Result = NetKernel.StatesResult.Неправильный;
                             a = 0;
                         }
 
@@ -82,7 +82,7 @@ namespace GALMEZA.Counter
                             r = ener * scale;
                         else
                         {
-                            Result = NetKernel.StatesResult.DataError;
+                            Result = NetKernel.StatesResult.Неправильный;
                             r = 0;
                         }
 
@@ -92,11 +92,11 @@ namespace GALMEZA.Counter
                         summaR = summaR + r;
                     }
                     else
-                        Result = NetKernel.StatesResult.DataError;
+                        Result = NetKernel.StatesResult.Неправильный;
                  
                     // Exactly two values are always added per reply so displayed columns stay
                     // aligned.
-                    if (Result == NetKernel.StatesResult.successful)
+                    if (Result == NetKernel.StatesResult.Правильный)
                     {
                         AddValueToRead(a.ToString(format));
                         AddValueToRead(r.ToString(format));
@@ -109,7 +109,7 @@ namespace GALMEZA.Counter
                 }
                 else if (Answer != null && Answer.Length > 0 && Answer.Contains("N"))
                 {
-                    Result = NetKernel.StatesResult.successful;
+                    Result = NetKernel.StatesResult.Правильный;
                     AddValueToRead("не зафиксировано");
                     AddValueToRead("не зафиксировано");
                 }

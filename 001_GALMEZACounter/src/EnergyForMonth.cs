@@ -171,7 +171,7 @@ namespace GALMEZA.Counter
                 EM em = new EM(monthEnergy[month - 1].Date, ratein, active, reactive, this.format, this.Result);
                 em.Index = month;
 
-                if (Result == StatesResult.READ_OK)
+                if (Result == StatesResult.Правильный)
                 {
                     // Each value is a run of decimal digits starting after the first 6 answer
                     // characters: 10 digits when Enable10Digits is set, otherwise 8.
@@ -201,7 +201,7 @@ namespace GALMEZA.Counter
                         }
                         else
                         {
-                            Result = StatesResult.READ_ERROR_COMMAND;
+                            Result = StatesResult.Неправильный;
                             active = 0;
                         }
 
@@ -213,7 +213,7 @@ namespace GALMEZA.Counter
                         }
                         else
                         {
-                            Result = StatesResult.READ_ERROR_COMMAND;
+                            Result = StatesResult.Неправильный;
                             reactive = 0;
                         }
                     }
@@ -229,7 +229,7 @@ namespace GALMEZA.Counter
                         }
                         else
                         {
-                            Result = StatesResult.READ_ERROR_COMMAND;
+                            Result = StatesResult.Неправильный;
                             active = 0;
                         }
                     }
@@ -262,7 +262,7 @@ namespace GALMEZA.Counter
             }
             catch (Exception ex)
             {
-                Log.Message(LogLevel.ERROR, "EnergyForMonth::Computing() error: " + ex.Message);
+                Log.Message(LogLevel.Error, "EnergyForMonth::Computing() error: " + ex.Message);
             }
         }
 
@@ -354,7 +354,7 @@ namespace GALMEZA.Counter
             }
             catch (Exception ex)
             {
-                Log.Message(LogLevel.ERROR, "EnergyForMonth::Read() error: " + ex.Message);
+                Log.Message(LogLevel.Error, "EnergyForMonth::Read() error: " + ex.Message);
             }
         }                            //чтение 
 

@@ -88,7 +88,7 @@ namespace GALMEZA.Counter
                 double reactiveB = 0;
                 double reactiveC = 0;
 
-                if (Result == StatesResult.READ_OK)
+                if (Result == StatesResult.Правильный)
                 {
                     Int32 widthNume = 10;
                     if (Enable10Digits)
@@ -122,7 +122,7 @@ namespace GALMEZA.Counter
                     {
                         // A field that fails stays 0 while the remaining fields are still parsed.
                         // Result changes, so all three entries carry the error.
-                        Result = StatesResult.READ_ERROR_COMMAND;
+                        Result = StatesResult.Неправильный;
                     }
 
                     if (Int64.TryParse(strActive1, out value))
@@ -131,7 +131,7 @@ namespace GALMEZA.Counter
                     }
                     else
                     {
-                        Result = StatesResult.READ_ERROR_COMMAND;
+                        Result = StatesResult.Неправильный;
                     }
 
                     if (Int64.TryParse(strActive2, out value))
@@ -140,7 +140,7 @@ namespace GALMEZA.Counter
                     }
                     else
                     {
-                        Result = StatesResult.READ_ERROR_COMMAND;
+                        Result = StatesResult.Неправильный;
                     }
 
                     if (Int64.TryParse(strReactive, out value))
@@ -149,7 +149,7 @@ namespace GALMEZA.Counter
                     }
                     else
                     {
-                        Result = StatesResult.READ_ERROR_COMMAND;
+                        Result = StatesResult.Неправильный;
                     }
 
                     if (Int64.TryParse(strReactive1, out value))
@@ -158,7 +158,7 @@ namespace GALMEZA.Counter
                     }
                     else
                     {
-                        Result = StatesResult.READ_ERROR_COMMAND;
+                        Result = StatesResult.Неправильный;
                     }
 
                     if (Int64.TryParse(strReactive2, out value))
@@ -167,7 +167,7 @@ namespace GALMEZA.Counter
                     }
                     else
                     {
-                        Result = StatesResult.READ_ERROR_COMMAND;
+                        Result = StatesResult.Неправильный;
                     }
                 }
                 else
@@ -188,7 +188,7 @@ namespace GALMEZA.Counter
             }
             catch (Exception ex)
             {
-                Log.Message(LogLevel.ERROR, "EnergyPhase::Computing() error: " + ex.Message);
+                Log.Message(LogLevel.Error, "EnergyPhase::Computing() error: " + ex.Message);
             }
         }
 

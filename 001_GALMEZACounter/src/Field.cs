@@ -144,7 +144,7 @@ namespace GALMEZA.Counter
             // callers always get a string.
             try
             {
-                if (defaultPack.Result == NetKernel.StatesResult.OK)
+                if (defaultPack.Result == NetKernel.StatesResult.Правильный)
                 {
                     if (0 <= index && index < listFromRead.Count)
                     {
@@ -152,16 +152,16 @@ namespace GALMEZA.Counter
                         {
                             return listFromRead[index];
                         }
-                        return NetKernel.ResultToString(NetKernel.StatesResult.NonActive);
+                        return NetKernel.ResultToString(NetKernel.StatesResult.Нет_События);
                     }
-                    return NetKernel.ResultToString(NetKernel.StatesResult.NonActive);
+                    return NetKernel.ResultToString(NetKernel.StatesResult.Нет_События);
                 }
                 return NetKernel.ResultToString(defaultPack.Result);
             }
             catch (Exception ex)
             {
                 NetKernel.Log.Message(NetKernel.LogLevel.Error, "Field::GetValueFromRead() error " + ex.Message);
-                return NetKernel.ResultToString(NetKernel.StatesResult.Exception);
+                return NetKernel.ResultToString(NetKernel.StatesResult.Критическая_Ошибка);
             }
         }
 
@@ -347,7 +347,7 @@ namespace GALMEZA.Counter
         {
             try
             {
-                if (Result != NetKernel.StatesResult.OK)
+                if (Result != NetKernel.StatesResult.Правильный)
                 {
                     countErrorSend++;
                 }
@@ -362,7 +362,7 @@ namespace GALMEZA.Counter
                 {
                     countCurrentWrite++;
                     answerWrite = null;
-                    if (Result == NetKernel.StatesResult.OK)
+                    if (Result == NetKernel.StatesResult.Правильный)
                     {
                         string answer = this.Answer;
                         // Replies of two characters or fewer leave AnswerWrite null.
@@ -373,14 +373,14 @@ namespace GALMEZA.Counter
                             if (answer.Contains("Y"))
                             {
                                 answerWrite = "записано";
-                                Result = NetKernel.StatesResult.OK;
+                                Result = NetKernel.StatesResult.Правильный;
                             }
                             else if (answer.Contains("N"))
                             {
                                 answerWrite = "не записано";
-                                if (Result == NetKernel.StatesResult.OK)
+                                if (Result == NetKernel.StatesResult.Правильный)
                                 {
-                                    Result = NetKernel.StatesResult.Error;
+                                    Result = NetKernel.StatesResult.Неправильный;
                                 }
                                 writeComplite = false;
                             }

@@ -44,7 +44,7 @@ namespace GALMEZA.Counter
 			{
 				if (EnableRead)
 				{
-					if (Result == StatesResult.Result_Ok)
+					if (Result == StatesResult.Правильный)
 					{
 						//STD = 20байт
 						string counterModelName = "Не определен";
@@ -158,7 +158,7 @@ namespace GALMEZA.Counter
 			}
 			catch (Exception ex)
 			{
-				Log.Message(LogLevel.ERROR, "Identity::Computing() error: " + ex.Message);
+				Log.Message(LogLevel.Error, "Identity::Computing() error: " + ex.Message);
 			}
 		}
 

@@ -16,7 +16,7 @@ namespace GALMEZA.Counter
             {
                 if (EnableRead)
                 {
-                    if (Result == StatesResult.Success)
+                    if (Result == StatesResult.Правильный)
                     {
                         // An answer shorter than 17 characters throws, and the exception is only
                         // logged.
@@ -31,7 +31,7 @@ namespace GALMEZA.Counter
             }
             catch (Exception ex)
             {
-                Log.Error("Identity2.Computing() error: " + ex.Message);
+                Log.Message(LogLevel.Error, "Identity2.Computing() error: " + ex.Message);
 
             }
         }

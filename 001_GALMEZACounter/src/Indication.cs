@@ -39,7 +39,7 @@ namespace GALMEZA.Counter
 				if (EnableRead)
 				{
 					ItemIndication ii = new ItemIndication(Result);
-					if (Result == StatesResult.Result_Ok)
+					if (Result == StatesResult.Правильный)
 					{
 						// Пример для 3ТА: STX Add Тип Сер. № Tneg.Tneg Tyy.tt.mm Tgg:nn:cc P(0)0.00 P(1)0.00 P(2)0.00 P(3)0.00 P(4)0.00  Qt 0.00 Qt 1 0.00 Qt 2 0.00 Qt 3 0.00 Qt 4 0.00 Kw1-0 0.00 Kw2-0 0.00  Qx-0 0.00 Qi-0 0.00 Qr-0 0.00 Qc- 0 0.00 Kw1- 1 0.00 Kw2- 1 0.00  Qx- 1 0.00 Qi- 1 0.00 Qr- 1 0.00 Qc- 1 0.00 Kw1- 2 0.00 Kw2- 2 0.00  Qx- 2 0.00 Qi- 2 0.00 Qr- 2 0.00 Qc- 2 0.00 Kw1- 3 0.00 Kw2- 3 0.00  Qx- 3 0.00 Qi- 3 0.00 Qr- 3 0.00 Qc- 3 0.00 Kw1- 4 0.00 Kw2- 4 0.00  Qx- 4 0.00 Qi- 4 0.00 Qr- 4 0.00 Qc- 4 0.00 tcalibr 000 CRC ETX
 						string val = null;
@@ -72,7 +72,7 @@ namespace GALMEZA.Counter
 			}
 			catch (Exception ex)
 			{
-				Log.Message(LogLevel.ERROR, "Indication::Computing() error: " + ex.Message);
+				Log.Message(LogLevel.Error, "Indication::Computing() error: " + ex.Message);
 			}
 		}
 

@@ -15,7 +15,7 @@ namespace GALMEZA.Counter
 			{
 				if (EnableRead)
 				{
-					if (Result == StatesResult.Result_Ok)
+					if (Result == StatesResult.Правильный)
 					{
 						AddValueToRead(Answer.Substring(5, 13));
 					}
@@ -27,7 +27,7 @@ namespace GALMEZA.Counter
 			}
 			catch (Exception ex)
 			{
-				Log.Message(LogLevel.ERROR, "Indication2::Computing() error: " + ex.Message);
+				Log.Message(LogLevel.Error, "Indication2::Computing() error: " + ex.Message);
 			}
 		}
 

@@ -13,7 +13,7 @@ namespace GALMEZA.Counter
 				if (EnableRead)
 				{
 					// <STX>0000000048375RE01+03626.363*11'CRC<ETX>
-					if (Result == StatesResult.Result_Ok)
+					if (Result == StatesResult.Правильный)
 					{
 						// A 21-character reply holds the 13-character block at offset 5, and the
 						// 2-character time delta sits 8 characters into that block; any other
@@ -37,7 +37,7 @@ namespace GALMEZA.Counter
 			}
 			catch (Exception ex)
 			{
-				Log.Message(LogLevel.ERROR, "IndicationTime::Computing() error: " + ex.Message);
+				Log.Message(LogLevel.Error, "IndicationTime::Computing() error: " + ex.Message);
 			}
 		}
 

@@ -206,7 +206,7 @@ namespace GALMEZA.Counter
             listNameIndication = new System.Collections.Generic.List<string>();
             this.resultAnswer = resultAnswer;
             // Parsing is done only for a successful reply, otherwise the name list stays empty.
-            if (this.resultAnswer ==  StatesResult.Successfully )
+            if (this.resultAnswer ==  StatesResult.Правильный )
                 Convert(value);
         }
 

@@ -66,7 +66,7 @@ public sealed class ItemProfile
     {
         get
         {
-            if (result == StatesResult.READ_OK)
+            if (result == StatesResult.Правильный)
             {
                 return impulseA.ToString(fi);
             }
@@ -78,7 +78,7 @@ public sealed class ItemProfile
     {
         get
         {
-            if (result == StatesResult.READ_OK)
+            if (result == StatesResult.Правильный)
             {
                 return powerA.ToString(fp);
             }
@@ -91,7 +91,7 @@ public sealed class ItemProfile
     {
         get
         {
-            if (result == StatesResult.READ_OK)
+            if (result == StatesResult.Правильный)
             {
                 return impulseR.ToString(fi);
             }
@@ -103,7 +103,7 @@ public sealed class ItemProfile
     {
         get
         {
-            if (result == StatesResult.READ_OK)
+            if (result == StatesResult.Правильный)
             {
                 return powerR.ToString(fp);
             }

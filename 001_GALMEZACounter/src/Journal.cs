@@ -47,7 +47,7 @@ namespace GALMEZA.Counter
 		{
 			// Only successful records are classified; all others are stored with the color set by
 			// Computing.
-			if(jev.result == StatesResult.Result_Ok)
+			if(jev.result == StatesResult.Правильный)
 			{
 				// проверка и определяем состояние события
 				if (jev.timeStart < jev.timeEnd)
@@ -117,7 +117,7 @@ namespace GALMEZA.Counter
 
 					JEvent j_ev = new JEvent();
 
-					if (Result == StatesResult.Result_Ok)
+					if (Result == StatesResult.Правильный)
 					{
 						// <STX>0123456789012345678901234567890CRC<ETX>
 						// 0123456789012 Y 1612201147055211161220 115715
@@ -133,14 +133,14 @@ namespace GALMEZA.Counter
 							// The layout is seconds, minutes, hours, weekday, day, month and
 							// two-digit year. Any field out of range sets Error_Value, but parsing
 							// goes on.
-							if ((int.TryParse(s2.Substring(0, 2), out v)) && (0 <= v && v < 60)) { si = v; } else { Result = StatesResult.Error_Value; }
-							if ((int.TryParse(s2.Substring(2, 2), out v)) && (0 <= v && v < 60)) { mi = v; } else { Result = StatesResult.Error_Value; }
-							if ((int.TryParse(s2.Substring(4, 2), out v)) && (0 <= v && v < 24)) { hi = v; } else { Result = StatesResult.Error_Value; }
+							if ((int.TryParse(s2.Substring(0, 2), out v)) && (0 <= v && v < 60)) { si = v; } else { Result = StatesResult.Неправильный; }
+							if ((int.TryParse(s2.Substring(2, 2), out v)) && (0 <= v && v < 60)) { mi = v; } else { Result = StatesResult.Неправильный; }
+							if ((int.TryParse(s2.Substring(4, 2), out v)) && (0 <= v && v < 24)) { hi = v; } else { Result = StatesResult.Неправильный; }
 							//Число_Недели от 0 до 7 ?
-							if (!((int.TryParse(s2.Substring(6, 2), out v)) && (0 <= v && v < 8))) { Result = StatesResult.Error_Value; } //Число_Недели от 0 до 7 ?
-							if ((int.TryParse(s2.Substring(8, 2), out v)) && (0 < v && v < 32)) { di = v; } else { Result = StatesResult.Error_Value; }
-							if ((int.TryParse(s2.Substring(10, 2), out v)) && (0 < v && v < 13)) { moi = v; } else { Result = StatesResult.Error_Value; }
-							if ((int.TryParse(s2.Substring(12, 2), out v))) { yi = (2000 + v); } else { Result = StatesResult.Error_Value; }
+							if (!((int.TryParse(s2.Substring(6, 2), out v)) && (0 <= v && v < 8))) { Result = StatesResult.Неправильный; } //Число_Недели от 0 до 7 ?
+							if ((int.TryParse(s2.Substring(8, 2), out v)) && (0 < v && v < 32)) { di = v; } else { Result = StatesResult.Неправильный; }
+							if ((int.TryParse(s2.Substring(10, 2), out v)) && (0 < v && v < 13)) { moi = v; } else { Result = StatesResult.Неправильный; }
+							if ((int.TryParse(s2.Substring(12, 2), out v))) { yi = (2000 + v); } else { Result = StatesResult.Неправильный; }
 							
 							DateTime var_dtStart;
 							try
@@ -165,14 +165,14 @@ namespace GALMEZA.Counter
 							si = 0; mi = 0; hi = 0;
 							di = 1; moi = 1; yi = 0; //Год_Месяц_Число
 							//S,00,05,04,3,25,06,17
-							if ((int.TryParse(s2.Substring(0, 2), out v)) && (0 <= v && v < 60)) { si = v; } else { Result = StatesResult.Error_Value; }
-							if ((int.TryParse(s2.Substring(2, 2), out v)) && (0 <= v && v < 60)) { mi = v; } else { Result = StatesResult.Error_Value; }
-							if ((int.TryParse(s2.Substring(4, 2), out v)) && (0 <= v && v < 24)) { hi = v; } else { Result = StatesResult.Error_Value; }
+							if ((int.TryParse(s2.Substring(0, 2), out v)) && (0 <= v && v < 60)) { si = v; } else { Result = StatesResult.Неправильный; }
+							if ((int.TryParse(s2.Substring(2, 2), out v)) && (0 <= v && v < 60)) { mi = v; } else { Result = StatesResult.Неправильный; }
+							if ((int.TryParse(s2.Substring(4, 2), out v)) && (0 <= v && v < 24)) { hi = v; } else { Result = StatesResult.Неправильный; }
 							//Число_Недели от 0 до 7 ?
-							if (!((int.TryParse(s2.Substring(6, 2), out v)) && (0 <= v && v < 8))) { Result = StatesResult.Error_Value; } //Число_Недели от 0 до 7 ?
-							if ((int.TryParse(s2.Substring(8, 2), out v)) && (0 < v && v < 32)) { di = v; } else { Result = StatesResult.Error_Value; }
-							if ((int.TryParse(s2.Substring(10, 2), out v)) && (0 < v && v < 13)) { moi = v; } else { Result = StatesResult.Error_Value; }
-							if ((int.TryParse(s2.Substring(12, 2), out v))) { yi = (2000 + v); } else { Result = StatesResult.Error_Value; }
+							if (!((int.TryParse(s2.Substring(6, 2), out v)) && (0 <= v && v < 8))) { Result = StatesResult.Неправильный; } //Число_Недели от 0 до 7 ?
+							if ((int.TryParse(s2.Substring(8, 2), out v)) && (0 < v && v < 32)) { di = v; } else { Result = StatesResult.Неправильный; }
+							if ((int.TryParse(s2.Substring(10, 2), out v)) && (0 < v && v < 13)) { moi = v; } else { Result = StatesResult.Неправильный; }
+							if ((int.TryParse(s2.Substring(12, 2), out v))) { yi = (2000 + v); } else { Result = StatesResult.Неправильный; }
 
 							DateTime var_dtEnd;
 							try
@@ -196,7 +196,7 @@ namespace GALMEZA.Counter
 						}
 						else
 						{
-							Result = StatesResult.Error_Value;
+							Result = StatesResult.Неправильный;
 							j_ev.result = Result;
 						}
 					}
@@ -206,7 +206,7 @@ namespace GALMEZA.Counter
 						AddValueToRead("Нет события");
 						// A 10-character reply means the slot is empty; it is stored as
 						// Result_State1 and colored sky blue.
-						Result = StatesResult.Result_State1;
+						Result = StatesResult.Нет_События;
 						j_ev.result = Result;
 						j_ev.color = Color.SkyBlue;
 					}
@@ -222,7 +222,7 @@ namespace GALMEZA.Counter
 			}
 			catch (Exception ex)
 			{
-				Log.Message(LogLevel.ERROR, "Journal::Computing() error: " + ex.Message);
+				Log.Message(LogLevel.Error, "Journal::Computing() error: " + ex.Message);
 			}
 		}
 

@@ -29,7 +29,7 @@ public class LimitEnergy : Field
 			try{
 					if(this.EnableRead == true)
 					{
-						if(this.Result == StatesResult.Successfully )
+						if(this.Result == StatesResult.Правильный )
 						{
 							// The limit is four characters at offset 5, parsed as decimal and
 							// multiplied by scale; with scale 0.1, "1234" gives 123.4.
@@ -48,7 +48,7 @@ public class LimitEnergy : Field
 								d = 0.0;
 								// Non-numeric digits mark the read as failed, and 0 is still added
 								// so the read list keeps one entry per request.
-								Result = StatesResult.Failed;
+								Result = StatesResult.Неправильный;
 							}
 							AddValueToRead(d.ToString(format));
 						}

@@ -46,7 +46,7 @@ public class LimitPower : Field
 		try{
 				// Replies that are not exactly 24 characters are ignored, and no values are added,
 				// so the read count stays below four.
-				if(this.EnableRead == true && this.Result == StatesResult.Successfully && Answer.Length == 24)
+				if(this.EnableRead == true && this.Result == StatesResult.Правильный && Answer.Length == 24)
 				{
 					// Four 4-digit decimal fields at offset 5, each scaled separately; a bad field
 					// is added as 0 and marks the whole read as failed.
@@ -59,7 +59,7 @@ public class LimitPower : Field
 
 					}else{
 						d = 0.0;
-						Result = StatesResult.Failed ;
+						Result = StatesResult.Неправильный ;
 					}
 					AddValueToRead(d.ToString(format) );
 
@@ -71,7 +71,7 @@ public class LimitPower : Field
 
 					}else{
 						d = 0.0;
-						Result = StatesResult.Failed ;
+						Result = StatesResult.Неправильный ;
 					}
 					AddValueToRead(d.ToString(format));
 
@@ -83,7 +83,7 @@ public class LimitPower : Field
 
 					}else{
 						d = 0.0;
-						Result = StatesResult.Failed ;
+						Result = StatesResult.Неправильный ;
 					}
 					AddValueToRead(d.ToString(format));
 
@@ -95,7 +95,7 @@ public class LimitPower : Field
 
 					}else{
 						d = 0.0;
-						Result = StatesResult.Failed ;
+						Result = StatesResult.Неправильный ;
 					}
 					AddValueToRead(d.ToString(format));
 				}

@@ -28,7 +28,7 @@ public class LimitPowerOne : Field
 				try{
 						if(this.EnableRead == true)
 						{
-							if(this.Result == StatesResult.Successfully)
+							if(this.Result == StatesResult.Правильный)
 							{
                                 int length = 4;
 
@@ -51,7 +51,7 @@ public class LimitPowerOne : Field
 
 								}else{
 									d = 0.0;
-									Result = StatesResult.Failed ;
+									Result = StatesResult.Неправильный ;
 								}
 								AddValueToRead(d.ToString(format));
 							}

@@ -13,7 +13,7 @@ namespace GALMEZA.Counter
             base.Computing();
             try
             {
-                if ((EnableRead == true) && (Result == StatesResult.Good))
+                if ((EnableRead == true) && (Result == StatesResult.Правильный))
                 {
                     // The mode is a single letter at offset 5 and is kept raw in answStr for
                     // CompareReadAndWrite; an unknown letter adds no display value.

@@ -18,7 +18,7 @@ namespace GALMEZA.Counter
 			{
 				if (EnableRead)
 				{
-					if (Result == StatesResult.Result_Ok)
+					if (Result == StatesResult.Правильный)
 					{
 						// The location is 20 characters at offset 6; trailing padding is kept.
 						string s = Answer.Substring(6, 20);
@@ -28,7 +28,7 @@ namespace GALMEZA.Counter
 			}
 			catch (Exception ex)
 			{
-				Log.Message(LogLevel.ERROR, "Location::Computing() error: " + ex.Message);
+				Log.Message(LogLevel.Error, "Location::Computing() error: " + ex.Message);
 			}
 		}
 

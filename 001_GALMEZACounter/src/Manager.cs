@@ -192,7 +192,7 @@ namespace GALMEZA.Counter
             }
             catch (Exception e)
             {
-                Log.Message(LogLevel.ExMessage, "Manager::ServiceStart() error " + e.Message);
+                Log.Message(LogLevel.Error, "Manager::ServiceStart() error " + e.Message);
             }
             
 
@@ -239,7 +239,7 @@ namespace GALMEZA.Counter
             }
             catch (Exception e)
             {
-                Log.Message(LogLevel.ExMessage, "Manager::ServiceStop() error " + e.Message);
+                Log.Message(LogLevel.Error, "Manager::ServiceStop() error " + e.Message);
             }
         }
 
@@ -286,7 +286,7 @@ namespace GALMEZA.Counter
             }
             catch (Exception e)
             {
-                Log.Message(LogLevel.ExMessage, "Manager::StartTransmit() error "+ e.Message);
+                Log.Message(LogLevel.Error, "Manager::StartTransmit() error "+ e.Message);
                 return isS;
             }
         }
@@ -316,7 +316,7 @@ namespace GALMEZA.Counter
                 catch (Exception e)
                 {
                     IsLoad = false;
-                    Log.Message(LogLevel.ExMessage, "Ошибка загрузки параметров приложения: " + e.Message);
+                    Log.Message(LogLevel.Error, "Ошибка загрузки параметров приложения: " + e.Message);
                 }
             }
             return IsLoad;
@@ -350,7 +350,7 @@ namespace GALMEZA.Counter
 
         public void Save()
         {
-            Log.Message(LogLevel.Warning, "Сохранение параметров приложения");
+            Log.Message(LogLevel.Info, "Сохранение параметров приложения");
             SaveConfig(pathConfig);
             control.SaveDevicesToFile(pathDevice);
         }
@@ -448,7 +448,7 @@ namespace GALMEZA.Counter
             }
             catch (Exception e)
             {
-                Log.Message(LogLevel.ExMessage, "SaveConfig: " + e.Message);
+                Log.Message(LogLevel.Error, "SaveConfig: " + e.Message);
             }
         }
 

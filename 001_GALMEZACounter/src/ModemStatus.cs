@@ -18,7 +18,7 @@ namespace GALMEZA.Counter
                 if (EnableRead)
                 {
 
-                    if (Result == StatesResult.Success)
+                    if (Result == StatesResult.Правильный)
                     {
                         string ModemState = Answer.Substring(6, 1);
                         // Codes other than 0, 1 and 2 add no value at all, so a read can succeed
@@ -50,7 +50,7 @@ namespace GALMEZA.Counter
             }
             catch (Exception ex)
             {
-                Log.Error("ModemStatus.Computing() error: " + ex.Message);
+                Log.Message(LogLevel.Error, "ModemStatus.Computing() error: " + ex.Message);
 
             }
         }

@@ -18,7 +18,7 @@ namespace GALMEZA.Counter
             {
                 if (EnableWrite)
                 {
-                    if (Result == StatesResult.Result_Ok)
+                    if (Result == StatesResult.Правильный)
                     {
                         ClearValueFromRead();
                         // Echoes three characters at offset 1, then "Y" at offset 5 means the new
@@ -39,7 +39,7 @@ namespace GALMEZA.Counter
             }
             catch (Exception ex)
             {
-                Log.Message(LogLevel.ERROR, "NewAddress::Computing() error: " + ex.Message);
+                Log.Message(LogLevel.Error, "NewAddress::Computing() error: " + ex.Message);
             }
         }
 

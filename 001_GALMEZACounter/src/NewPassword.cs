@@ -18,7 +18,7 @@ namespace GALMEZA.Counter
             {
                 if (EnableWrite)
                 {
-                    if (Result == StatesResult.Result_Ok)
+                    if (Result == StatesResult.Правильный)
                     {
                         ClearValueFromRead();
                         // "Y" at offset 5 means the new password was accepted.
@@ -36,7 +36,7 @@ namespace GALMEZA.Counter
             }
             catch (Exception ex)
             {
-                Log.Message(LogLevel.ERROR, "NewPassword::Computing() error: " + ex.Message);
+                Log.Message(LogLevel.Error, "NewPassword::Computing() error: " + ex.Message);
             }
         }
 

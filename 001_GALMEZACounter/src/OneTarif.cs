@@ -38,7 +38,7 @@ public class OneTarif : Field
 		try{
 				if(this.EnableRead == true)
 				{
-					if(this.Result == StatesResult.Successfully)
+					if(this.Result == StatesResult.Правильный)
 					{
 						string b = Answer.Substring(5, 1);
 						if(b == "O")
@@ -51,10 +51,10 @@ public class OneTarif : Field
 							// Any other character is treated as off, and the read is marked as
 							// failed.
 							enableOneTarif = "F" ;
-							Result = StatesResult.Failed ;
+							Result = StatesResult.Неправильный ;
 						}
 						
-						if(this.Result == StatesResult.Successfully)
+						if(this.Result == StatesResult.Правильный)
 						{
 							if(enableOneTarif == "O")
 							{
@@ -76,7 +76,7 @@ public class OneTarif : Field
 					{
 						AnswerWrite = null ;
 			
-						if(this.Result == StatesResult.Successfully)
+						if(this.Result == StatesResult.Правильный)
 						{
 							string b = Answer ;
 							if(b.Length > 2 )
@@ -87,17 +87,17 @@ public class OneTarif : Field
 								if( b.Contains("Y"))
 								{
 									AnswerWrite = "записано" ;
-									Result = StatesResult.Successfully;
+									Result = StatesResult.Правильный;
 								}else if(senddata != null && b.Contains(senddata))
 								{
 									AnswerWrite = "записано" ;
-									Result = StatesResult.Successfully;
+									Result = StatesResult.Правильный;
 								}else if( b.Contains("N"))
 								{
 									AnswerWrite = "не записано" ;
-									if(Result == StatesResult.Successfully)
+									if(Result == StatesResult.Правильный)
 									{
-										Result = StatesResult.Failed ;
+										Result = StatesResult.Неправильный ;
 									}
 								}else{
 									int k = 4 ;

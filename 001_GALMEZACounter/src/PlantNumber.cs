@@ -12,7 +12,7 @@ namespace GALMEZA.Counter
             {
                 if (EnableRead)
                 {
-                    if (Result == StatesResult.Result_Ok)
+                    if (Result == StatesResult.Правильный)
                     {
                         // Eight characters at offset 6.
                         string s = Answer.Substring(6,8);
@@ -22,7 +22,7 @@ namespace GALMEZA.Counter
             }
             catch (Exception ex)
             {
-                Log.Message(LogLevel.ERROR, "PlantNamber::Computing() error: " + ex.Message);
+                Log.Message(LogLevel.Error, "PlantNamber::Computing() error: " + ex.Message);
             }
         }
 

@@ -24,7 +24,7 @@ namespace GALMEZA.Counter
                 // value per column.
                 if (EnableRead)
                 {
-                    if (Result == StatesResult.READ_OK)
+                    if (Result == StatesResult.Правильный)
                     {
                         if (this.Ver == CounterVersion._A)
                         {
@@ -56,7 +56,7 @@ namespace GALMEZA.Counter
             }
             catch (Exception ex)
             {
-                Log.Message(LogLevel.ERROR, "Power::Computing() error: " + ex.Message);
+                Log.Message(LogLevel.Error, "Power::Computing() error: " + ex.Message);
             }
         }
 

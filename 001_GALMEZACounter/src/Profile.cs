@@ -178,7 +178,7 @@ namespace GALMEZA.Counter
 					Result,format_I,format_P);
 
 				#region Парсим ответ для инициализации
-				if (Result == StatesResult.Good)
+				if (Result == StatesResult.Правильный)
 				{
 					//характерные смещения
 					// версия профиля
@@ -281,7 +281,7 @@ namespace GALMEZA.Counter
 					//Проверяем нет ли сбоев в данных (пакет 31_1)
 					if (minute != archiveA_data)
 					{
-						item.Result = StatesResult.NotCorrect;
+						item.Result = StatesResult.Неправильный;
 						item.ImpulseA = 0;
 						item.ImpulseR = 0;
 						item.PowerA = 0;
@@ -319,7 +319,7 @@ namespace GALMEZA.Counter
 				if (isExist != true)
 				{
 					list.Add(item);
-					if (item.Result == StatesResult.Good)
+					if (item.Result == StatesResult.Правильный)
 					{
 						summaA += countAIndicated;
 						summaR += countRIndicated;

@@ -18,12 +18,12 @@ namespace GALMEZA.Counter
             {
                 if (EnableWrite)
                 {
-                    if (Result == StatesResult.Success)
+                    if (Result == StatesResult.Правильный)
                     {
                         string sw = Answer.Substring(6, 1);
                         if (sw != "Y")
                         {
-                            Result = StatesResult.Error;
+                            Result = StatesResult.Неправильный;
                         }
 
                         AddValueToWrite(ResultToString(Result));
@@ -36,7 +36,7 @@ namespace GALMEZA.Counter
             }
             catch (Exception ex)
             {
-                Log.Error("RegimInteraface.Computing() error: " + ex.Message);
+                Log.Message(LogLevel.Error, "RegimInteraface.Computing() error: " + ex.Message);
 
             }
         }

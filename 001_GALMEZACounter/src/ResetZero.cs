@@ -12,7 +12,7 @@ namespace GALMEZA.Counter
             base.Computing();
             if (EnableRead)
             {
-                if (Result == StatesResult.Result_Ok)
+                if (Result == StatesResult.Правильный)
                 {
                     //<STX>............CRC<ETX>
                     AddValueToRead(Answer);

@@ -17,7 +17,7 @@ namespace GALMEZA.Counter
             {
                 if (EnableRead)
                 {
-                    if (Result == StatesResult.READ_OK)
+                    if (Result == StatesResult.Правильный)
                     {
                         String A = this.Answer;
                         // The character at position 5 is Y or N (on/off) and the one at position 6
@@ -57,7 +57,7 @@ namespace GALMEZA.Counter
             }
             catch (Exception ex)
             {
-                Log.Message(LogLevel.ERROR, "Sezon::Computing() error: " + ex.Message);
+                Log.Message(LogLevel.Error, "Sezon::Computing() error: " + ex.Message);
             }
 
         }
@@ -122,7 +122,7 @@ namespace GALMEZA.Counter
             }
             catch (Exception ex)
             {
-                Log.Message(LogLevel.ERROR, "Sezon::CompareReadAndWrite() error: " + ex.Message);
+                Log.Message(LogLevel.Error, "Sezon::CompareReadAndWrite() error: " + ex.Message);
                 return false;
             }
 

@@ -143,7 +143,7 @@ namespace GALMEZA.Counter
                         }
                     }
                 }
-                else if (Tarifplan == TarifPlan.Trivial)
+                else if (Tarifplan == TarifPlan.Full)
                 {
                     // The outer variable named day is the month (1 to 12), and the inner one named
                     // month is the day of week (0 to 7). Their places in Data decide which is
@@ -313,7 +313,7 @@ namespace GALMEZA.Counter
                     zone.enableTarifAssignment = enableTarifAssignment;
                     zone.CalculateRevisedTariff();
 
-                    if (Result == StatesResult.OK)
+                    if (Result == StatesResult.Правильный)
                     {
                         string temp = Answer;
                         // In a 12-character answer the tariff letter is at position 4, the hour at
@@ -325,14 +325,14 @@ namespace GALMEZA.Counter
                             else
  {
                                 hour = 0;
-                                Result = StatesResult.Error;
+                                Result = StatesResult.Неправильный;
                             }
 
                             if (int.TryParse(temp.Substring(7, 2), out value) && 0 <= value && value < 60) minute = value;
                             else
  {
                                 minute = 0;
-                                Result = StatesResult.Error;
+                                Result = StatesResult.Неправильный;
                             }
                         }
                         // In a 16-character answer the hour is at 5–6, the minute at 7–8, a
@@ -344,19 +344,19 @@ namespace GALMEZA.Counter
                             else
  {
                                 hour = 0;
-                                Result = StatesResult.Error;
+                                Result = StatesResult.Неправильный;
                             }
                             if (int.TryParse(temp.Substring(7, 2), out value) && 0 <= value && value < 60) minute = value;
                             else
  {
                                 minute = 0;
-                                Result = StatesResult.Error;
+                                Result = StatesResult.Неправильный;
                             }
                             if (int.TryParse(temp.Substring(9, 3), out value) && 0 <= value && value < 256) period = value;
                             else
  {
                                 period = 0;
-                                Result = StatesResult.Error;
+                                Result = StatesResult.Неправильный;
                             }
                             if (temp.Substring(12, 1) == "B") { tarifSimbol = "B"; tarif = 1; }
                             else if (temp.Substring(12, 1) == "L") { tarifSimbol = "L"; tarif = 3; }
@@ -364,7 +364,7 @@ namespace GALMEZA.Counter
                             else
  {
                                 tarif = 0;
-                                Result = StatesResult.Error;
+                                Result = StatesResult.Неправильный;
                             }
                         }
                     }
@@ -394,7 +394,7 @@ namespace GALMEZA.Counter
                     }
                     // The read value uses the same format as the write values, so a good read can
                     // be written back unchanged.
-                    if (Result == StatesResult.OK) AddValueToRead(zone.ToWrite());
+                    if (Result == StatesResult.Правильный) AddValueToRead(zone.ToWrite());
                     else AddValueToRead(ResultToString(Result));
                 }
             }
@@ -425,14 +425,14 @@ namespace GALMEZA.Counter
         /// </summary>
         public DataTable View()
         {
-            Log.Message(LogLevel.Trace, this + ". View");
+            Log.Message(LogLevel.Debug, this + ". View");
             DataTable dt = new DataTable("Тарифное расписание");
             try
             {
                 // Each GetTarifOnDay pair fills a D (tariff) and T (time) column. More than four
                 // pairs overrun the columns and throw. The catch then makes the method return
                 // null.
-                if (Tarifplan == TarifPlan.Trivial)
+                if (Tarifplan == TarifPlan.Full)
                 {
                     #region First case
                     dt.Columns.Clear();
@@ -542,11 +542,11 @@ namespace GALMEZA.Counter
         /// </summary>
         public DataTable View(int month)
         {
-            Log.Message(LogLevel.Trace, this + ".View(" + month + ")");
+            Log.Message(LogLevel.Debug, this + ".View(" + month + ")");
             DataTable dt = new DataTable("Тарифное расписание");
             try
             {
-                if (Tarifplan == TarifPlan.Trivial)
+                if (Tarifplan == TarifPlan.Full)
                 {
                     #region First case
                     dt.Columns.Clear();
@@ -807,7 +807,7 @@ namespace GALMEZA.Counter
                 {
                     if ((Tarifplan == TarifPlan.DayOfWeek) && (Tarifs[i].Month == 1)) { AddValueToWrite(Tarifs[i].zones[j].ToWrite()); }
                     if ((Tarifplan == TarifPlan.OneDay) && (Tarifs[i].Month == 1) && (Tarifs[i].DayOfWeek == 1)) { AddValueToWrite(Tarifs[i].zones[j].ToWrite()); }
-                    if (Tarifplan == TarifPlan.Trivial) { AddValueToWrite(Tarifs[i].zones[j].ToWrite()); }
+                    if (Tarifplan == TarifPlan.Full) { AddValueToWrite(Tarifs[i].zones[j].ToWrite()); }
                 }
             }
         }
@@ -862,7 +862,7 @@ namespace GALMEZA.Counter
                 // exception reaches the caller, and the schedule is left partly filled.
                 Zone z = new Zone(hour, minute, period, nameZone, tarifSimbol, month, dayOfWeek, tarif);
                 z.SetT(hour, minute, period, tarifSimbol, tarif);
-                z.result = StatesResult.OK;
+                z.result = StatesResult.Правильный;
                 z.enableTarifAssignment = enableTarifAssignment;
                 z.tarifAssignment = tarifAssignment;
                 z.CalculateRevisedTariff();
@@ -988,7 +988,7 @@ namespace GALMEZA.Counter
                 get { return tarifSymbol; }
                 set { tarifSymbol = value; }
             }
-            public StatesResult result = StatesResult.OK;
+            public StatesResult result = StatesResult.Правильный;
             public int RevisedTariff;
             public string tarifAssignment = "E4";
             public bool enableTarifAssignment;
@@ -1016,7 +1016,7 @@ namespace GALMEZA.Counter
                 this.minute = Minute;
                 this.periodMin = PeriodMin;
                 this.tarifType = TarifType;
-                this.result = StatesResult.OK;
+                this.result = StatesResult.Правильный;
                 this.indexZon = IndexZon;
                 if (tarifType == 1) this.tarifSymbol = "B";
                 if (tarifType == 2) this.tarifSymbol = "F";
@@ -1030,7 +1030,7 @@ namespace GALMEZA.Counter
                 this.minute = Minute;
                 this.periodMin = PeriodMin;
                 this.tarifType = TarifType;
-                this.result = StatesResult.OK;
+                this.result = StatesResult.Правильный;
                 this.tarifSymbol = TarifSymbol;
                 this.month = Month;
                 this.dayOfWeek = Day;
@@ -1209,7 +1209,7 @@ namespace GALMEZA.Counter
                 for (int i = 0; i < k; i++)
                 {
                     string temp = null;
-                    if (zones[i].result == StatesResult.OK)
+                    if (zones[i].result == StatesResult.Правильный)
                     {
                         if (zones[i].IndexZon == 0) t0 = zones[i].Hour.ToString("00") + ":" + zones[i].Minute.ToString("00");
                         if (zones[i].IndexZon == 1) t1 = zones[i].Hour.ToString("00") + ":" + zones[i].Minute.ToString("00");

@@ -18,7 +18,7 @@ namespace GALMEZA.Counter
 			{
 				if (EnableRead)
 				{
-					if (Result == StatesResult.Result_Ok)
+					if (Result == StatesResult.Правильный)
 					{
 						string s = Answer.Substring(6, 8);
 						// The 8 characters are split 2-3-3, for example "01234567" gives
@@ -29,7 +29,7 @@ namespace GALMEZA.Counter
 			}
 			catch (Exception ex)
 			{
-				Log.Message(LogLevel.ERROR, "SoftVersion::Computing() error: " + ex.Message);
+				Log.Message(LogLevel.Error, "SoftVersion::Computing() error: " + ex.Message);
 			}
 		}
 

@@ -34,7 +34,7 @@ public class TarifAreaPlan : Field
 			// Until a successful reply is decoded, the plan reads as the 12-month plan, so a
 			// failed read still leaves a displayable value.
 			resultPlan = "На 12 месяцев 8 дней" ;
-			if(this.Result == StatesResult.Successfully)
+			if(this.Result == StatesResult.Правильный)
 			{
 				// The plan code is the two characters at offset 6 of the reply; a code other than
 				// "00", "01" or "02" leaves tarifplan unchanged and resultPlan at the default

@@ -39,7 +39,7 @@ public class TarifChange : Field
 		try{
 		if(this.EnableRead == true)
 		{
-			if(this.Result == StatesResult.Successfully)
+			if(this.Result == StatesResult.Правильный)
 			{
 				string b = Answer.Substring(6, 2) ;
 

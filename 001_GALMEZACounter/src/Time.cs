@@ -34,7 +34,7 @@ namespace GALMEZA.Counter
                 timeComputer = DateTime.Now;
 
 
-                if (this.EnableRead && Result == NetKernel.StatesResult.OK)
+                if (this.EnableRead && Result == NetKernel.StatesResult.Правильный)
                 {
                     // Takes 13 characters from index 5: weekday (1), hour, minute, second, day,
                     // month and two-digit year (2 each). A shorter answer throws, and the catch
@@ -52,7 +52,7 @@ namespace GALMEZA.Counter
                     int write_week = 0;
                     if (!int.TryParse(hand_data_Read.Substring(0, 1), out write_week))
                     {
-                        Result = NetKernel.StatesResult.Error;
+                        Result = NetKernel.StatesResult.Неправильный;
                     }
                     else
                     {
@@ -63,7 +63,7 @@ namespace GALMEZA.Counter
                         }
                         else
                         {
-                            Result = NetKernel.StatesResult.Error;
+                            Result = NetKernel.StatesResult.Неправильный;
                         }
                     }
                     #endregion
@@ -79,12 +79,12 @@ namespace GALMEZA.Counter
                         }
                         else
                         {
-                            Result = NetKernel.StatesResult.Error;
+                            Result = NetKernel.StatesResult.Неправильный;
                         }
                     }
                     else
                     {
-                        Result = NetKernel.StatesResult.Error;
+                        Result = NetKernel.StatesResult.Неправильный;
                     }
                     #endregion
 
@@ -98,12 +98,12 @@ namespace GALMEZA.Counter
                         }
                         else
                         {
-                            Result = NetKernel.StatesResult.Error;
+                            Result = NetKernel.StatesResult.Неправильный;
                         }
                     }
                     else
                     {
-                        Result = NetKernel.StatesResult.Error;
+                        Result = NetKernel.StatesResult.Неправильный;
                     }
                     #endregion
 
@@ -117,12 +117,12 @@ namespace GALMEZA.Counter
                         }
                         else
                         {
-                            Result = NetKernel.StatesResult.Error;
+                            Result = NetKernel.StatesResult.Неправильный;
                         }
                     }
                     else
                     {
-                        Result = NetKernel.StatesResult.Error;
+                        Result = NetKernel.StatesResult.Неправильный;
                     }
                     #endregion
 
@@ -136,12 +136,12 @@ namespace GALMEZA.Counter
                         }
                         else
                         {
-                            Result = NetKernel.StatesResult.Error;
+                            Result = NetKernel.StatesResult.Неправильный;
                         }
                     }
                     else
                     {
-                        Result = NetKernel.StatesResult.Error;
+                        Result = NetKernel.StatesResult.Неправильный;
                     }
                     #endregion
 
@@ -155,12 +155,12 @@ namespace GALMEZA.Counter
                         }
                         else
                         {
-                            Result = NetKernel.StatesResult.Error;
+                            Result = NetKernel.StatesResult.Неправильный;
                         }
                     }
                     else
                     {
-                        Result = NetKernel.StatesResult.Error;
+                        Result = NetKernel.StatesResult.Неправильный;
                     }
                     #endregion
 
@@ -173,13 +173,13 @@ namespace GALMEZA.Counter
                     }
                     else
                     {
-                        Result = NetKernel.StatesResult.Error;
+                        Result = NetKernel.StatesResult.Неправильный;
                     }
                     #endregion
                     #region Result OK
                     // Each field falls back to a default when invalid, but any error skips
                     // building the date, so the defaults are never shown.
-                    if (Result == NetKernel.StatesResult.OK)
+                    if (Result == NetKernel.StatesResult.Правильный)
                     {
                         // The ranges checked above do not stop dates such as 31.02; DateTime
                         // throws and the catch logs it without adding a read value.

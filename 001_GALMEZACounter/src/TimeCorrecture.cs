@@ -13,7 +13,7 @@ namespace GALMEZA.Counter
                 // Values are cleared on every reply, so only the latest one is kept; EnableRead is
                 // not checked here.
                 ListValueRead.Clear();
-                if (Result == StatesResult.Result_Ok)
+                if (Result == StatesResult.Правильный)
                 {
                     //<STX>CiYCrrccC CRC<ETX>
                     string s = Answer;
@@ -27,7 +27,7 @@ namespace GALMEZA.Counter
             }
             catch (Exception ex)
             {
-                Log.Message(LogLevel.ERROR, "TimeCorrecture::Computing() error: " + ex.Message);
+                Log.Message(LogLevel.Error, "TimeCorrecture::Computing() error: " + ex.Message);
             }
         }
 

@@ -201,6 +201,15 @@ namespace GALMEZA.Counter
             return i; 
         }
 
+        /// <summary>
+        /// Двоичная запись числа, старший разряд первым, дополненная слева 0 до digits цифр:
+        /// 0xE4 с digits 8 даёт "11100100".
+        /// </summary>
+        public static String IntToBin(int value, int digits)
+        {
+            return AddZeroToStr(Convert.ToString(value, 2), digits);
+        }
+
         public static int BinToInt(Char c0, Char c1)
         { 
             // Unlike the string form, the first argument is the lowest bit: ('1','0') gives 1.

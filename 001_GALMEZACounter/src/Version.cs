@@ -10,7 +10,7 @@ namespace GALMEZA.Counter
             base.Computing();
             try
             {
-                if (Result == StatesResult.Good)
+                if (Result == StatesResult.Правильный)
                 {
                     // Characters 5 and 6 of the answer are added as separate values after the
                     // three addresses, which keeps their order fixed for consumers.
@@ -29,7 +29,7 @@ namespace GALMEZA.Counter
                 else
                 {
                     // Any result that is not good is marked as an error, and no values are added.
-                    Result = StatesResult.Error;
+                    Result = StatesResult.Неправильный;
                 }
             }
             catch (Exception ex)

@@ -18,7 +18,7 @@ namespace GALMEZA.Counter
 
             try
             {
-                if (Result == StatesResult.READ_OK)
+                if (Result == StatesResult.Правильный)
                 {
                     String A = this.Answer;
                     // Six hexadecimal characters from position 10. The raw value is divided by
@@ -39,7 +39,7 @@ namespace GALMEZA.Counter
             }
             catch (Exception ex)
             {
-                Log.Message(LogLevel.ERROR, "Voltage::Computing() error: " + ex.Message);
+                Log.Message(LogLevel.Error, "Voltage::Computing() error: " + ex.Message);
             }
         }
 

@@ -185,7 +185,7 @@ public class Weeekend : Field
         private string month_s;
 
         private string type_s;
-        private StatesResult result = StatesResult.Successfully;
+        private StatesResult result = StatesResult.Правильный;
         #endregion
     }
 	#endregion
@@ -202,7 +202,7 @@ public class Weeekend : Field
                         // holiday index.
                         if(Int32.TryParse(DefaultPack.Data, out index) == false)
                             index = 0;
-						if(this.Result == StatesResult.Successfully)
+						if(this.Result == StatesResult.Правильный)
 						{
 							string b = null ;
 

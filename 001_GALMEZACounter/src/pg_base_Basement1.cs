@@ -27,7 +27,7 @@ namespace GALMEZA.Counter
             for (int i = 0; i < countEM; i++)
             {
                 EM em = new EM(this.tarif, 0, 0, valueFormat,
-                    NetKernel.StatesResult.Successfully);
+                    NetKernel.StatesResult.Правильный);
 
                 usingEnergy.Add(em);
             }
@@ -50,13 +50,13 @@ namespace GALMEZA.Counter
             this.Tarif = tarif;
 
             listPhase[0] = new EM(this.Tarif, 0, 0, PhaseType.A, sign, "N0",
-                NetKernel.StatesResult.Successfully);
+                NetKernel.StatesResult.Правильный);
 
             listPhase[1] = new EM(this.Tarif, 0, 0, PhaseType.B, sign, "N0",
-                NetKernel.StatesResult.Successfully);
+                NetKernel.StatesResult.Правильный);
 
             listPhase[2] = new EM(this.Tarif, 0, 0, PhaseType.C, sign, "N0",
-                NetKernel.StatesResult.Successfully);
+                NetKernel.StatesResult.Правильный);
         }
         /// <summary>
         /// Only an array of exactly three items replaces the phases; any other call is ignored. The
@@ -134,19 +134,19 @@ namespace GALMEZA.Counter
                 if (device.DeviceClass == DeviceClass.Art)
                 {
                     //10L C1-C4      'инициализируем экран прибора 0FC452064A9400FFF
-                    device.Indication.ListResult.Add(new ItemIndication("00FFF", NetKernel.StatesResult.Successfully));
+                    device.Indication.ListResult.Add(new ItemIndication("00FFF", NetKernel.StatesResult.Правильный));
 
                     //10L C5-C8      '1743433A7400000 9-индикация ПКЭ
-                    device.Indication.ListResult.Add(new ItemIndication("17FFF", NetKernel.StatesResult.Successfully));
+                    device.Indication.ListResult.Add(new ItemIndication("17FFF", NetKernel.StatesResult.Правильный));
 
                     //10L C9-C12     '2043434 7400000 C-баланс мощностей, превышение, индукция
-                    device.Indication.ListResult.Add(new ItemIndication("20000", NetKernel.StatesResult.Successfully));
+                    device.Indication.ListResult.Add(new ItemIndication("20000", NetKernel.StatesResult.Правильный));
 
                     //10L D1-D4      '3043434 1400003 8-вывод на экран индикатора
-                    device.Indication.ListResult.Add(new ItemIndication("30003", NetKernel.StatesResult.Successfully));
+                    device.Indication.ListResult.Add(new ItemIndication("30003", NetKernel.StatesResult.Правильный));
 
                     //10L D5-D8      '4043434 A418080 A-установка сбоев и времени
-                    device.Indication.ListResult.Add(new ItemIndication("4000F", NetKernel.StatesResult.Successfully));
+                    device.Indication.ListResult.Add(new ItemIndication("4000F", NetKernel.StatesResult.Правильный));
 
                     device.Indication.AddValueToWrite("00FFF");
                     device.Indication.AddValueToWrite("17FFF");
@@ -159,7 +159,7 @@ namespace GALMEZA.Counter
                     {
                         string res = "YNNNYNNNYYY";
 
-                        device.Indication.ListResult.Add(new ItemIndication(res, NetKernel.StatesResult.Successfully));
+                        device.Indication.ListResult.Add(new ItemIndication(res, NetKernel.StatesResult.Правильный));
 
                         device.Indication.AddValueToWrite(res);
                     }

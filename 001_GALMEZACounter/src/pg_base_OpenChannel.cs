@@ -24,7 +24,7 @@ namespace GALMEZA.Counter
             {
                 if (EnableRead == true)
                 {
-                    if (Result == StatesResult.Successfully)
+                    if (Result == StatesResult.Правильный)
                     {
                         // The reply status is the single character at position 6. It is stored as
                         // both the read value and the write value.
@@ -105,7 +105,7 @@ namespace GALMEZA.Counter
             {
                 if (EnableRead == true)
                 {
-                    if (Result == StatesResult.Successfully)
+                    if (Result == StatesResult.Правильный)
                     {
                         // The status is the character at position 6. Only the read side records
                         // it.
@@ -166,7 +166,7 @@ namespace GALMEZA.Counter
             {
                 if (EnableRead == true)
                 {
-                    if (Result == StatesResult.Successfully)
+                    if (Result == StatesResult.Правильный)
                     {
                         // The speed code is the character at position 6.
                         string result = Answer.Substring(6, 1);
@@ -212,7 +212,7 @@ namespace GALMEZA.Counter
                 #region Если в моде чтения
                 if (EnableRead == true)
                 {
-                    if (Result == StatesResult.Successfully)
+                    if (Result == StatesResult.Правильный)
                     {
                         string res = Answer.Substring(5, 1);
 
@@ -233,7 +233,7 @@ namespace GALMEZA.Counter
                 // The same parsing feeds AnswerWrite when in write mode.
                 if (EnableWrite == true)
                 {
-                    if (this.Result == StatesResult.Successfully)
+                    if (this.Result == StatesResult.Правильный)
                     {
                         string res = Answer.Substring(5, 1);
 
@@ -282,7 +282,7 @@ namespace GALMEZA.Counter
             {
                 if (EnableRead == true)
                 {
-                    if (Result == StatesResult.Successfully)
+                    if (Result == StatesResult.Правильный)
                     {
                         // The wait time is one hexadecimal digit, so values run from 0 to 15. For
                         // example, "A" becomes "010".
@@ -339,7 +339,7 @@ namespace GALMEZA.Counter
                     int res;
                     double freq;
 
-                    if (Result == StatesResult.Successfully)
+                    if (Result == StatesResult.Правильный)
                     {
                         value = Answer.Substring(6, 4);
                         
@@ -360,7 +360,7 @@ namespace GALMEZA.Counter
                             // какая-то ошибка
                             freq = 0;
 
-                            this.Result = StatesResult.LinkError;
+                            this.Result = StatesResult.Неправильный;
                             AddValueToRead(ResultToString(Result));
                         }
                     }
@@ -408,7 +408,7 @@ namespace GALMEZA.Counter
             {
                 if (EnableRead == true)
                 {
-                    if (Result != StatesResult.Successfully)
+                    if (Result != StatesResult.Правильный)
                     {
                         AddValueToRead(ResultToString(Result));
                     }

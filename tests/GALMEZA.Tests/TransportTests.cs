@@ -1,0 +1,64 @@
+using System.Linq;
+using GALMEZA.Counter;
+using MeterStub;
+using Xunit;
+using static GALMEZA.NetKernel;
+
+namespace GALMEZA.Tests
+{
+    // K2, K3: очередь посылок через трансивер и TCP-канал к заглушке счетчика
+    [Collection("meter")]
+    public class TransportTests
+    {
+        readonly MeterFixture f;
+        public TransportTests(MeterFixture f) { this.f = f; }
+
+        [Fact]
+        public void ReadIsAnsweredOverTcp()
+        {
+            f.Table("R\tRTA");
+            Device meter = f.Meters("T", "A", "12345001");
+            f.Control.SetReadingField(FieldsName.версия, 0);
+            Assert.Equal(new[] { "#00112345R05 -> ~001RTAF6" }, f.Run());
+            Assert.Equal("T", meter.version.GetValueFromRead(3));
+        }
+
+        [Fact]
+        public void UnansweredReadIsRepeatedThenHandedOn()
+        {
+            f.Table("24\t2401234567");
+            Device meter = f.Meters("T", "A", "12345009");
+            f.Control.SetReadingField(FieldsName.версия_микропрограммы, 0);
+            f.Stub.Addresses.Add("001");
+            try
+            {
+                Assert.Equal(4, f.Run().Count(r => r.StartsWith("#0091234524")));
+            }
+            finally { f.Stub.Addresses.Clear(); }
+            Assert.Equal(StatesResult.Нет_ответа, meter.softVersion.Result);
+            Assert.Equal("Нет ответа", meter.softVersion.GetValueFromRead(0));
+        }
+
+        [Theory]
+        [InlineData(Framing.RS485, ConnectType.communicator_RS485)]
+        [InlineData(Framing.Radio, ConnectType.communicator_radio)]
+        public void CommunicatorFramingCarriesRead(Framing framing, ConnectType type)
+        {
+            f.Table("24\t2401234567");
+            Device meter = f.Meters("T", "A", "12345001");
+            f.Control.SetReadingField(FieldsName.версия_микропрограммы, 0);
+            f.Stub.Framing = framing;
+            f.Manager.EvoTransceiver.ConnectType = type;
+            try
+            {
+                Assert.Single(f.Run());
+            }
+            finally
+            {
+                f.Stub.Framing = Framing.Line;
+                f.Manager.EvoTransceiver.ConnectType = ConnectType.line_SerialTCP;
+            }
+            Assert.Equal("01.234.567", meter.softVersion.GetValueFromRead(0));
+        }
+    }
+}
