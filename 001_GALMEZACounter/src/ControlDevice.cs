@@ -522,14 +522,13 @@ namespace GALMEZA.Counter
             string key = pack.Key;
             if (key != null)
             {
-                // Every search packet shares one id and one field. That field's key is eight zeros
-                // followed by the search name, so its reply is routed by id and not by the packet
-                // key.
+                // Every search packet shares one id and one field, the version field registered
+                // by SearchDevice, so its reply is routed by id and not by the packet key.
                 if (pack.Id == versionSearchId)
                 {
                     if (listOfField.Count > 0)
                     {
-                        string temp = "00000000" + FieldsName.поиск_по_версии.ToString();
+                        string temp = version.Key;
                         if (listOfField.ContainsKey(temp))
                         {
                             listOfField[temp].DefaultPack = pack;
@@ -1194,8 +1193,8 @@ namespace GALMEZA.Counter
 
             version.ClearValueFromRead();
             version.EnableRead = true;
-            // The search field is registered under address n1, which matches the key that
-            // FindAndComputing looks for only when that address formats to the same prefix.
+            // The search field is registered under address n1; FindAndComputing routes every
+            // search reply to it by id.
             version.SetParameters(pFull, W_password, sGroup1, FieldsName.поиск_по_версии, "#", "R", true, 10, null, null, false, 0, null, null);
             SetDeviceField();
 

@@ -80,17 +80,18 @@ public class Weeekend : Field
         /// <param name="s"></param>
         public WeekDay(string s)
         {
-            // Expects 8 decimal digits: cell, day, month, type, two digits each; "03250107" is
-            // cell 3, day 25, month 1, type 7. Any other length leaves all fields at their
-            // defaults, and the names stay null.
-            if (s != null && s.Length == 8)
+            // Expects 8 decimal digits (ART): cell, day, month, type, two digits each; "03250107"
+            // is cell 3, day 25, month 1, type 7. The 6-digit form (Seb) has no type, which is 7
+            // as Computing sets for Seb. Any other length leaves all fields at their defaults,
+            // and the names stay null.
+            if (s != null && (s.Length == 8 || s.Length == 6))
             {
                 try
                 {
                     index = Int32.Parse(s.Substring(0, 2));
                     day = Int32.Parse(s.Substring(2, 2));
                     month = Int32.Parse(s.Substring(4, 2));
-                    typy_ = Int32.Parse(s.Substring(6, 2));
+                    typy_ = s.Length == 8 ? Int32.Parse(s.Substring(6, 2)) : 7;
                     if (0 <= month - 1 && month - 1 < Utilites.Month.Length)
                         month_s = Utilites.Month[month - 1];
                     else

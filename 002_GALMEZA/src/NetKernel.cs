@@ -193,6 +193,8 @@ namespace GALMEZA
                 {
                     Dispose();
                 }
+                // Dispose marks the server disposed; the new listener must accept again.
+                isDisposed = false;
                 listenerIP = IP;
                 listenerPort = port;
                 IPEndPoint localEndPoint = new IPEndPoint(IPAddress.Parse(IP), port);
@@ -2462,7 +2464,7 @@ namespace GALMEZA
             if (b != null && b.Length>0)
             {
                 s = b[0].ToString();
-                for (int i = 0; i < b.Length; i++)
+                for (int i = 1; i < b.Length; i++)
                 {
                     s = s + " " + b[i];
                 }
@@ -2475,7 +2477,7 @@ namespace GALMEZA
             if (b != null && b.Length> 0)
             {
                 s = b[0];
-                for (int i = 0; i < b.Length; i++)
+                for (int i = 1; i < b.Length; i++)
                 {
                     s = s + " " + b[i];
                 }
@@ -2488,7 +2490,7 @@ namespace GALMEZA
             if (b != null && b.Length > 0)
             {
                 s = b[0].ToString();
-                for (int i = 0; i < b.Length; i++)
+                for (int i = 1; i < b.Length; i++)
                 {
                     s = s + " " + b[i];
                 }

@@ -1,4 +1,7 @@
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using GALMEZA.Counter;
 using MeterStub;
 using Xunit;
@@ -57,6 +60,42 @@ namespace GALMEZA.Tests
             {
                 f.Stub.Framing = Framing.Line;
                 f.Manager.EvoTransceiver.ConnectType = ConnectType.line_SerialTCP;
+            }
+            Assert.Equal("01.234.567", meter.softVersion.GetValueFromRead(0));
+        }
+    
+        [Fact]
+        public void ServerAcceptsCommunicatorThatCarriesRead()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            StdServer server = f.Manager.Server;
+            string added = null;
+            server.onClientAdd = s => added = (string)s;
+            server.Start("127.0.0.1", port);
+            f.Table("24\t2401234567");
+            Device meter = f.Meters("T", "A", "12345001");
+            IChannel tcp = f.Manager.Channel;
+            f.Stub.Framing = Framing.RS485;
+            try
+            {
+                f.Stub.Dial("127.0.0.1", port);
+                for (int i = 0; i < 100 && server.Channels.Count == 0; i++) Thread.Sleep(20);
+                TCPChannel accepted = server.Channels.Single();
+                Assert.Equal(accepted.RemoteEndPoint.ToString(), added);
+                accepted.Setting = f.Manager.T.Setting_com_tcp;
+                f.Manager.Channel = accepted;
+                f.Manager.EvoTransceiver.ConnectType = ConnectType.communicator_RS485;
+                f.Control.SetReadingField(FieldsName.версия_микропрограммы, 0);
+                Assert.Single(f.Run());
+            }
+            finally
+            {
+                f.Stub.Framing = Framing.Line;
+                f.Manager.Channel = tcp;
+                server.Dispose();
             }
             Assert.Equal("01.234.567", meter.softVersion.GetValueFromRead(0));
         }
