@@ -748,12 +748,13 @@ namespace GALMEZA.Counter
 
                                 if (listOfDevice[i].changePasswordGroup.Result == StatesResult.Правильный && listOfDevice[i].changePasswordGroup.CountWrite > 0)
                                 {
-                                    listOfDevice[i].PasswordWriteGroup = listOfDevice[i].changePasswordGroup.OldPassword;
+                                    listOfDevice[i].PasswordWriteGroup = listOfDevice[i].changePasswordGroup.NewPassword;
+                                    listOfDevice[i].changePasswordGroup.OldPassword = listOfDevice[i].changePasswordGroup.NewPassword;
                                     ChangeDeviceGroupPassword(i, listOfDevice[i].PasswordWriteGroup);
                                 }
                                 else
                                 {
-                                    listOfDevice[i].changePasswordGroup.OldPassword = null;
+                                    listOfDevice[i].changePasswordGroup.NewPassword = null;
                                 }
                             }
 
@@ -1039,8 +1040,7 @@ namespace GALMEZA.Counter
         /// </summary>
         private void ChangeDeviceGroupPassword(int index, string NewPassword)
         {
-            // Also rebuilds the read password from the group password, and stores the new value as
-            // the group password.
+            // Stores the new value as the group password; the read password and address stay.
             if (listOfDevice.Count > 0)
             {
                 if ((0 <= index) && (index < listOfDevice.Count))
@@ -1054,8 +1054,7 @@ namespace GALMEZA.Counter
                             
                             listOfDevice[index].ClearFields();
 
-                            string passW = NewPassword + Temp.Substring(5, 3);
-                            listOfDevice[index].Set_Adress(passW, listOfDevice[index].PasswordOpenChannel, NewPassword);
+                            listOfDevice[index].Set_Adress(Temp, listOfDevice[index].PasswordOpenChannel, NewPassword);
 
                             listOfDevice[index].SetParametrs();
                             SetDeviceField();
