@@ -4,25 +4,18 @@ using static GALMEZA.NetKernel;
 
 namespace GALMEZA.Tests
 {
-    // Разбор ответа полем прибора, как это делает трансивер (issue 3)
+    // Разбор ответа полем прибора (версия, часы), как его передает трансивер
     [Collection("meter")]
     public class ControlDeviceTests
     {
         readonly MeterFixture f;
         public ControlDeviceTests(MeterFixture f) { this.f = f; }
 
-        Packet Reply(FieldsName name, string body)
+        void Reply(FieldsName name, string body)
         {
             SendQueuePacks.Clear();
             f.Control.SetReadingField(name, 0);
-            Packet p;
-            Assert.True(SendQueuePacks.Fetch(out p, 100.0));
-            string reply = "~001" + body;
-            reply += p.GenerateCS(reply) + "\r";
-            p.SetReceiveBytes(Packet.encoding.GetBytes(reply), 0, reply.Length);
-            p.Cheak();
-            Assert.True(f.Control.FindAndComputing(p));
-            return p;
+            f.Answer("~001" + body);
         }
 
         [Fact]

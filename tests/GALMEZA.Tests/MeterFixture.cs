@@ -51,6 +51,19 @@ namespace GALMEZA.Tests
             return Control.Devices[0];
         }
 
+        /// <summary>Takes the next queued packet and answers it as the transceiver does (reply
+        /// without checksum), then hands it to ControlDevice.</summary>
+        public Packet Answer(string reply)
+        {
+            Packet p;
+            Assert.True(SendQueuePacks.Fetch(out p, 100.0));
+            reply += p.GenerateCS(reply) + "\r";
+            p.SetReceiveBytes(Packet.encoding.GetBytes(reply), 0, reply.Length);
+            p.Cheak();
+            Assert.True(Control.FindAndComputing(p));
+            return p;
+        }
+
         /// <summary>Sends what is queued and waits until the transceiver has stopped.</summary>
         public List<string> Run()
         {

@@ -156,9 +156,12 @@ namespace GALMEZA.Tests
         [Fact]
         public void EventJournalMarksGapsAndEmptySlots()
         {
-            f.Meters("T", "A", "12345001");
-            Device m = Read(new[] { "10200\t10Y0005040325061700100403250617", "10201\t10Y0015040325061700200403250617",
-                                    "10202\t10Y0005250325061700100403250617", "10\t10N" }, FieldsName.журнал_событий_3);
+            Device m = f.Meters("T", "A", "12345001");
+            f.Table("10200\t10Y0005040325061700100403250617", "10201\t10Y0015040325061700200403250617",
+                    "10202\t10Y0005250325061700100403250617", "10\t10N");
+            f.Control.SetReadingField(FieldsName.журнал_событий_3, 0);
+            // ответ неверной длины (пустая ячейка) повторяется до MaxCountRetry раз
+            Assert.Equal(3, f.Run().Count(r => r.StartsWith("#0011234510203")));
             var events = m.journal_2.Jevents;
             Assert.Equal(32, events.Count);
             Assert.Equal(new DateTime(2017, 6, 25, 4, 5, 0), events[0].timeStart);

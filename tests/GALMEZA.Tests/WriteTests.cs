@@ -97,14 +97,7 @@ namespace GALMEZA.Tests
             try
             {
                 f.Control.SetWritingField(FieldsName.новый_адрес, 0, null, true);
-                Packet p;
-                Assert.True(SendQueuePacks.Fetch(out p, 100.0));
-                Assert.Equal("#00112345A0078B\r", p.TransferString);
-                string reply = "~007AY";
-                reply += p.GenerateCS(reply) + "\r";
-                p.SetReceiveBytes(Packet.encoding.GetBytes(reply), 0, reply.Length);
-                p.Cheak();
-                Assert.True(f.Control.FindAndComputing(p));
+                Assert.Equal("#00112345A0078B\r", f.Answer("~007AY").TransferString);
                 Assert.Equal("12345007", m.PasswordAndAddress);
 
                 Assert.Equal("#00712345P5432108 -> ~007PYBE", f.Run().Single());
