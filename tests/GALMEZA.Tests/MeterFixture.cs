@@ -72,6 +72,8 @@ namespace GALMEZA.Tests
             Thread.Sleep(20);
             for (int i = 0; i < 600 && Manager.EvoTransceiver.States == TransceiverStates.Work; i++)
                 Thread.Sleep(50);
+            // EvoTransceiver.Stop empties the send queue just after it reports Stop
+            Thread.Sleep(50);
             lock (Requests) return Requests.ToList();
         }
 
