@@ -528,11 +528,10 @@ namespace GALMEZA.Counter
                 {
                     if (listOfField.Count > 0)
                     {
-                        string temp = version.Key;
-                        if (listOfField.ContainsKey(temp))
+                        if (listOfField.ContainsValue(version))
                         {
-                            listOfField[temp].DefaultPack = pack;
-                            listOfField[temp].Computing();
+                            version.DefaultPack = pack;
+                            version.Computing();
                             PushDevice();
                             ret = true;
                         }

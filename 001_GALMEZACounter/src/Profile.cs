@@ -288,7 +288,6 @@ namespace GALMEZA.Counter
 						item.PowerR = 0;											
 
 					}
-					item.Result = Result;
 
 					//нужно определить максимум мощности
 					if (maxPowerA < item.PowerA)

@@ -441,7 +441,7 @@ namespace GALMEZA.Counter
             resutTable.Columns.Add("Местоположение");
 
             string res = device.locationDevice.GetValueFromRead(0);
-            if (res == null)
+            if (device.locationDevice.Result == NetKernel.StatesResult.NULL)
             {
                 res = "";
             }

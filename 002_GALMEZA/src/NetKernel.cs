@@ -2334,6 +2334,7 @@ namespace GALMEZA
                 }
                 //запись лога из очереди в файл
                 DoSaveLog();
+                saveMessaging.Dispose();
             }
             /// <summary>
             /// выключает запись лога в файл
@@ -2342,7 +2343,6 @@ namespace GALMEZA
             {
                 workSave = false;
                 queueMessaging.Dispose();
-                saveMessaging.Dispose();
             }
 
             /// <summary>

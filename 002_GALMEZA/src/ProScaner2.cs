@@ -148,15 +148,11 @@ namespace GALMEZA
 
                     if (enableNextByte)
                     {                        
-                        if (bank[i] == nextByteStart)
+                        // The second marker counts only when it sits right after the start
+                        // byte; one anywhere else leaves the index as it is.
+                        if (bank[i] == nextByteStart && i - 1 == startIndex)
                         {
                             nextByteStartIndex = i;
-                            // The second marker counts only when it sits right after the start
-                            // byte; anywhere else the index is reset.
-                            if (nextByteStartIndex - 1 != startIndex)
-                            {
-                                nextByteStartIndex = -1;
-                            }
                         }
                     }
 

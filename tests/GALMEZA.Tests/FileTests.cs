@@ -55,6 +55,7 @@ namespace GALMEZA.Tests
         public void MeterDataAndEnergyExportedToTablesAndCsv()
         {
             Device m = f.Meters("T", "A", "12345001");
+            Assert.Equal("", ExportData.GetDeviceInfo(m).Rows[0][4]);
             f.Table("D\tD5142530150324", "18\t180012345600007890", "19\t190000100000000200", "1A\t1A0000000000000000", "1B\t1B0000000000000000",
                     "26\t26Подстанция 5        ");
             f.Control.SetReadingField(FieldsName.дата_время, 0);
@@ -111,7 +112,6 @@ namespace GALMEZA.Tests
             log.EnableChannelReceive = false;
             log.Message(LogLevel.Send, "не пишется");
             Assert.Equal("ИНФОРМАЦИЯпроверка 5", seen);
-            Thread.Sleep(100);
             log.Close();
             Thread.Sleep(200);
             string text = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs", "ArtSchetchik.log"));

@@ -44,12 +44,13 @@ namespace GALMEZA.Tests
         [Fact]
         public void ProScaner2GivesEveryFrameWithItsSecondMarker()
         {
-            var scanner = new ProScaner2(96) { StartByte = (byte)'~', EndByte = 13, NextByteStart = (byte)'1', EnableNextByte = true };
+            var scanner = new ProScaner2(96) { StartByte = 0x7E, EndByte = 13, NextByteStart = 1, EnableNextByte = true };
             List<BytePacket> list;
-            scanner.Scan(B("~1a\r~2b\r~1c"), out list);
-            Assert.Equal(new[] { "~1a\r" }, list.Select(p => p.line));
-            scanner.Scan(B("\r"), out list);
-            Assert.Equal(new[] { "~1c\r" }, list.Select(p => p.line));
+            // радио 7E 01 01 01, кадр без маркера, RS485 7E 01 00 00 в двух частях
+            scanner.Scan(B("~\x01\x01\x01}^001\r~\x02z\r~\x01\x00\x00}^0"), out list);
+            Assert.Equal(new[] { "~\x01\x01\x01}^001\r" }, list.Select(p => p.line));
+            scanner.Scan(B("01\r"), out list);
+            Assert.Equal(new[] { "~\x01\x00\x00}^001\r" }, list.Select(p => p.line));
             Assert.Empty(scanner.Bank);
         }
 

@@ -16,12 +16,12 @@ namespace GALMEZA.Tests
         public void SearchFindsAnsweringMetersThenReadsTheirIdentity()
         {
             f.Table("R\tRTA", "23\t23Счетчик тестовый 001", "21\t2112345678");
-            f.Stub.Addresses.AddRange(new[] { "001", "002" });
+            f.Stub.Addresses.AddRange(new[] { "004", "006" });
             try
             {
-                f.Control.SearchDevice("12345", "111111", "22222", 1, 4);
-                Assert.Equal(4, f.Run().Count(r => r.StartsWith("#00312345R")));
-                Assert.Equal(new[] { "12345001", "12345002" }, f.Control.Devices.Select(d => d.PasswordAndAddress));
+                f.Control.SearchDevice("12345", "111111", "22222", 3, 7);
+                Assert.Equal(4, f.Run().Count(r => r.StartsWith("#00512345R")));
+                Assert.Equal(new[] { "12345004", "12345006" }, f.Control.Devices.Select(d => d.PasswordAndAddress));
                 Assert.Equal(CounterTypeV.T, f.Control.Devices[1].CounterType);
                 Assert.Equal(CounterVersion._A, f.Control.Devices[1].CounterVersion);
 

@@ -85,14 +85,16 @@ namespace GALMEZA.Tests
                 FieldsName.дата_время, FieldsName.мощность, FieldsName.вольт_амперы);
             Assert.True(m.profile.SetDateTime(new DateTime(2024, 3, 15, 12, 0, 0), new DateTime(2024, 3, 15, 13, 0, 0)));
             Assert.False(m.profile.SetDateTime(new DateTime(2024, 1, 1), new DateTime(2024, 3, 15)));
-            Read(new string[] { "1E0696\t1E3000064000A000032000B", "1E\t1E30000C8001E0000640014" }, FieldsName.профиль_мощности);
+            // получас 13:00 отвечает записью апреля
+            Read(new string[] { "1E0696\t1E3000064000A000032000B", "1E0698\t1E40000C8001E0000640014", "1E\t1E30000C8001E0000640014" }, FieldsName.профиль_мощности);
 
             Assert.Equal(N(16 * 0.00078125, "N4"), m.power.GetValueFromRead(0));
             Assert.Equal(N(1.23, "N4"), m.power.GetValueFromRead(3));
             Assert.Equal(N(1000 * 0.00003125, "N4"), m.current.GetValueFromRead(0));
             Assert.Equal(N(1500 * 0.0001953125, "N4"), m.current.GetValueFromRead(5));
             Assert.Equal(new[] { "12:00", "12:30", "13:00" }, m.profile.List.Select(p => p.Time.ToString("HH:mm")));
-            Assert.Equal(new[] { N(0.01, "N4"), N(0.02, "N4"), N(0.02, "N4") }, m.profile.List.Select(p => p.Result_ImpulseA));
+            Assert.Equal(new[] { N(0.01, "N4"), N(0.02, "N4"), "-" }, m.profile.List.Select(p => p.Result_ImpulseA));
+            Assert.Equal(0.03, m.profile.SummaA, 6);
 
             string file = System.IO.Path.GetFullPath("profile-test.csv");
             m.SaveProfileToCSVFile(file);
