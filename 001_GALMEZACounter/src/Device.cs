@@ -16,7 +16,7 @@ namespace GALMEZA.Counter
         /// The parameter file's first line must equal this text exactly, or the file is rejected.
         /// </summary>
         private const string FileParamsDataVersion = "[Data file for ArtSchetchik version 1]";
-        private DeviceClass deviceClass = DeviceClass.notSet; //Обозначаетмые ART Seb или Undef
+        private DeviceClass deviceClass = DeviceClass.notSet; //Обозначаетмые ART Seb или notSet
         public DeviceClass DeviceClass { get { return this.deviceClass; } }
         private string passwordAndAddress;
         private string plantNumber;
@@ -544,14 +544,14 @@ namespace GALMEZA.Counter
         }
 
         /// <summary>
-        /// Works out the class once and caches it. While deviceClass is Undef, types T, U, V, W and
+        /// Works out the class once and caches it. While deviceClass is notSet, types T, U, V, W and
         /// NULL count as Art and every other type counts as Seb; the result is stored. Once
         /// deviceClass is set, the type is never looked at again. A device built with an explicit
         /// DeviceClass keeps that class whatever its type.
         /// </summary>
         public bool IsART()
         {   bool art = false;
-            // The first call changes state: from then on deviceClass is no longer Undef.
+            // The first call changes state: from then on deviceClass is no longer notSet.
             if (deviceClass == DeviceClass.notSet)
             {
                 if (counterType == CounterTypeV.T ||

@@ -140,7 +140,7 @@ namespace GALMEZA.Counter
         public string GetValueFromRead(int index)
         {
             // Returns the value only when the last exchange succeeded; a failed exchange gives the
-            // result text, and an index out of range or a null entry gives the NonActive text, so
+            // result text, and an index out of range or a null entry gives the Нет_События text, so
             // callers always get a string.
             try
             {

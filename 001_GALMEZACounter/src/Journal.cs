@@ -131,7 +131,7 @@ namespace GALMEZA.Counter
 							//S,00,05,04,3,25,06,17
 							int v;
 							// The layout is seconds, minutes, hours, weekday, day, month and
-							// two-digit year. Any field out of range sets Error_Value, but parsing
+							// two-digit year. Any field out of range sets Неправильный, but parsing
 							// goes on.
 							if ((int.TryParse(s2.Substring(0, 2), out v)) && (0 <= v && v < 60)) { si = v; } else { Result = StatesResult.Неправильный; }
 							if ((int.TryParse(s2.Substring(2, 2), out v)) && (0 <= v && v < 60)) { mi = v; } else { Result = StatesResult.Неправильный; }
@@ -189,7 +189,7 @@ namespace GALMEZA.Counter
 								j_ev.color = Color.Red;
 
 							}
-							// Result may be Error_Value here while the event is still stored with
+							// Result may be Неправильный here while the event is still stored with
 							// both times.
 							j_ev.result = Result;
 							AddValueToRead(Answer);
@@ -205,7 +205,7 @@ namespace GALMEZA.Counter
 						// <STX>1612201224121117.CRC<ETX>
 						AddValueToRead("Нет события");
 						// A 10-character reply means the slot is empty; it is stored as
-						// Result_State1 and colored sky blue.
+						// Нет_События and colored sky blue.
 						Result = StatesResult.Нет_События;
 						j_ev.result = Result;
 						j_ev.color = Color.SkyBlue;

@@ -57,7 +57,7 @@ namespace GALMEZA.Counter
             try
             {
                 // Each request below adds one packet and one to CountIsReading: 5 for OneDay, 8 ×
-                // 5 = 40 for DayOfWeek and 12 × 8 × 5 = 480 for Trivial.
+                // 5 = 40 for DayOfWeek and 12 × 8 × 5 = 480 for Full.
                 CountIsReading = 0;
 
                 if (Tarifplan == TarifPlan.OneDay)

@@ -347,7 +347,7 @@ namespace GALMEZA.Counter
                         // проверяем преобразуются ли данные к инту, если нет то значит какая-то ошибка
                         if (int.TryParse(value, out res) == true)
                         {
-                            // If the digits are not numeric, the field is marked as LinkError and
+                            // If the digits are not numeric, the field is marked as Неправильный and
                             // the error text is shown instead.
                             freq = res * this.scale;
                             
