@@ -126,7 +126,8 @@ namespace GALMEZA.Counter
 
             // The receive loop runs on its own thread from construction and stops only when
             // IsProgramRunning turns false. Every handler below therefore runs off the UI thread
-            // and shares listOfField and listOfDevice with callers, with no lock.
+            // and shares listOfField and listOfDevice with callers; the map of fields is looked
+            // up and rebuilt under a lock on listOfField.
             Thread execCounterThread = new Thread(DoExecute);
             execCounterThread.Start();
 
@@ -528,7 +529,12 @@ namespace GALMEZA.Counter
                 {
                     if (listOfField.Count > 0)
                     {
-                        if (listOfField.ContainsValue(version))
+                        bool isFind;
+                        lock (listOfField)
+                        {
+                            isFind = listOfField.ContainsValue(version);
+                        }
+                        if (isFind)
                         {
                             version.DefaultPack = pack;
                             version.Computing();
@@ -539,7 +545,12 @@ namespace GALMEZA.Counter
                 }
                 else
                 {
-                    if (listOfField.TryGetValue(key, out field))
+                    bool isFind;
+                    lock (listOfField)
+                    {
+                        isFind = listOfField.TryGetValue(key, out field);
+                    }
+                    if (isFind)
                     {
                         if (field != null)
                         {
@@ -890,7 +901,10 @@ namespace GALMEZA.Counter
         /// </summary>
         private void ClearAllField()
         {
-            listOfField.Clear();
+            lock (listOfField)
+            {
+                listOfField.Clear();
+            }
         }
 
         /// <summary>
@@ -945,20 +959,23 @@ namespace GALMEZA.Counter
         /// </summary>
         public void SetDeviceField()
         {
-            listOfField.Clear();//Очистить список полей.
-            
-            AddField(version);
-
-            if (listOfDevice != null)
+            lock (listOfField)
             {
-                if (listOfDevice.Count > 0)
+                listOfField.Clear();//Очистить список полей.
+
+                AddField(version);
+
+                if (listOfDevice != null)
                 {
-                    for (int i = 0; i < listOfDevice.Count; i++)
+                    if (listOfDevice.Count > 0)
                     {
-                        AddFields(listOfDevice[i].GetListField);
+                        for (int i = 0; i < listOfDevice.Count; i++)
+                        {
+                            AddFields(listOfDevice[i].GetListField);
+                        }
+
+                        NetKernel.Log.Message(LogLevel.Info, "Инициализация счетчиков");
                     }
-                    
-                    NetKernel.Log.Message(LogLevel.Info, "Инициализация счетчиков");
                 }
             }
        }
@@ -1231,13 +1248,16 @@ namespace GALMEZA.Counter
 
             // Only the test field is left registered before it is read, so the reply can be
             // matched. SetDeviceField then rebuilds the full map, including the version field.
-            listOfField.Clear();
+            lock (listOfField)
+            {
+                listOfField.Clear();
 
-            version.ClearValueFromRead();
-            version.EnableRead = true;
-            version.SetParameters(pFull, W_password, sGroup1, FieldsName.тест_подключения, "#", "R", true, 10, null, null, false, 0, null, null);//Один параметр
+                version.ClearValueFromRead();
+                version.EnableRead = true;
+                version.SetParameters(pFull, W_password, sGroup1, FieldsName.тест_подключения, "#", "R", true, 10, null, null, false, 0, null, null);//Один параметр
 
-            listOfField.Add(version.Key, version);
+                listOfField.Add(version.Key, version);
+            }
 
             version.Read();
             SetDeviceField();

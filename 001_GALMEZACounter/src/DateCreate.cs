@@ -40,10 +40,10 @@ namespace GALMEZA.Counter
 						if ((int.TryParse(s.Substring(7, 2), out v)) && (0 < v && v < 32)) { di = v; } else { Result = StatesResult.Неправильный; }
 						if ((int.TryParse(s.Substring(9, 2), out v)) && (0 < v && v < 13)) { moi = v; } else { Result = StatesResult.Неправильный; }
 						if ((int.TryParse(s.Substring(11, 2), out v))) { yi = (2000 + v); } else { Result = StatesResult.Неправильный; }
+						// A day past the end of its month (30 February) is a wrong reply too.
+						if (Result == StatesResult.Правильный && di > DateTime.DaysInMonth(yi, moi)) { Result = StatesResult.Неправильный; }
 						if (Result == StatesResult.Правильный)
 						{
-							// Impossible dates still throw here, and the outer catch only logs
-							// them, so no value is added.
 							timeCounter = new DateTime(yi, moi, di, hi, ei, mi, 0);
 							int var_intWeekDay = (int)timeCounter.DayOfWeek;
 							string weekDay = null;

@@ -1874,9 +1874,9 @@ namespace GALMEZA.Counter
                 current.format = fI;
                 current.format = fI;
                 profile.format_I = fImpulse;
-                profile.format_P = fPower;
+                profile.format_P = fProfilePower;
                 curProfile.format_I = fImpulse;
-                curProfile.format_P = fPower;
+                curProfile.format_P = fProfilePower;
                 limitPower.format = fLimitPower;
                 limitPowerOne.format = fLimitPower;
                 limitEnergy.format = fLimitEnergy;

@@ -469,7 +469,7 @@ namespace GALMEZA.Counter
                 }
 
                 // The entry is created with the exchange result and is always added at the end,
-                // even when parsing fails.
+                // even when parsing fails; digits that fail to parse give it the field's error.
                 EM em = new EM(date, tarif, ia, ir, format, this.Result);
                 em.Index = days;
 
@@ -530,6 +530,7 @@ namespace GALMEZA.Counter
 
                             em.Active = ia;
                             em.Reactive = ir;
+                            em.Result = this.Result;
 
                         }
                         else
@@ -554,6 +555,7 @@ namespace GALMEZA.Counter
 
                             em.Active = ia;
                             em.Reactive = 0;
+                            em.Result = this.Result;
                         }
                     }
                     // Если нет ответа Y

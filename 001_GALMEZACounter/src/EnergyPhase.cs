@@ -180,6 +180,9 @@ namespace GALMEZA.Counter
                     reactiveC = 0;
                 }
 
+                summaA += activeA + activeB + activeC;
+                summaR += reactiveA + reactiveB + reactiveC;
+
                 // Entries are added even on failure, with zero values, so the list always grows by
                 // exactly three per answer.
                 listEnergy.Add(new EM(num, activeA, reactiveA, PhaseType.A, ps, format, Result));

@@ -387,11 +387,11 @@ namespace GALMEZA.Counter
                             else
                             {
                                 // For any other reply the text from index 4 is kept, dropping
-                                // three characters at the end. For example, a 10-character reply
-                                // yields 7 characters, from index 4 to index 10. The bounds check
-                                // stops Substring from throwing on short replies.
+                                // three characters at the end (checksum and CR). For example, a
+                                // 10-character reply yields 3 characters, from index 4 to index 6.
+                                // The bounds check stops Substring from throwing on short replies.
                                 int start = 4;
-                                int length = answer.Length - 2 - 1;
+                                int length = answer.Length - start - 2 - 1;
                                 if (start < answer.Length && length > 0 && start + length < answer.Length)
                                 {
                                     answerWrite = answer.Substring(start, length);

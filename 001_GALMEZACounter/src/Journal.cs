@@ -68,9 +68,9 @@ namespace GALMEZA.Counter
 				// проверка состояния, предыдущего события
 				int i;
 				bool brk = false;
-				// Stops at the first earlier record whose end is before or equal to this start,
-				// and that match overrides the start-versus-end result.
-				for (i = 0; i < jevents.Count && !brk; i++)
+				// Walks back from the record just before this one and stops at the first whose end
+				// is before or equal to this start; that match overrides the start-versus-end result.
+				for (i = jevents.Count - 1; i >= 0 && !brk; i--)
 				{
 					if(jevents[i].timeEnd < jev.timeStart)//проверяем разрыв
 					{
@@ -147,13 +147,14 @@ namespace GALMEZA.Counter
 							{
 								// Range checks don't stop impossible dates such as 31 February, so
 								// the constructor can still throw; the catch marks the start as
-								// state -1.
+								// state -1 and the record as Неправильный.
 								var_dtStart = new DateTime(yi, moi, di, hi, mi, si);
 								j_ev.timeStart = var_dtStart;
 								j_ev.state = 0;
 							}
 							catch
 							{
+								Result = StatesResult.Неправильный;
 								j_ev.state = -1; //ошибка в дате начала
 								j_ev.timeStart = new DateTime(2000, 1, 1, 0, 0, 0);
 								j_ev.color = Color.Red;
@@ -179,11 +180,12 @@ namespace GALMEZA.Counter
 							{
 								var_dtEnd = new DateTime(yi, moi, di, hi, mi, si);
 								j_ev.timeEnd = var_dtEnd;
-								// This overwrites the -1 a bad start date may have set.
-								j_ev.state = 0;
+								// A bad start date keeps its -1.
+								if (j_ev.state != -1) j_ev.state = 0;
 							}
 							catch
 							{
+								Result = StatesResult.Неправильный;
 								j_ev.state = -1;
 								j_ev.timeEnd = new DateTime(2000, 1, 1, 0, 0, 0);
 								j_ev.color = Color.Red;

@@ -294,8 +294,7 @@ namespace GALMEZA.Counter
         public bool Load()
         {
             bool IsLoad = false;
-            // Existence is checked on the full path, but the document is loaded by bare file name,
-            // which resolves against the current directory.
+            // The full path fixed at construction is both checked and loaded.
             if (File.Exists(pathConfig))
             { 
                 try
@@ -303,7 +302,7 @@ namespace GALMEZA.Counter
                     XmlDocument doc = new XmlDocument();
                     // No resolver, so external entities and DTDs in the file are not fetched.
                     doc.XmlResolver = null;
-                    doc.Load(Manager.FileName);
+                    doc.Load(pathConfig);
                     // Main settings, transport settings and channel properties are read in this
                     // order; an error in any one marks the whole load failed, though earlier
                     // values stay applied.

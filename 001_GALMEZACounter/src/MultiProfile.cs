@@ -98,11 +98,11 @@ namespace GALMEZA.Counter
                 {
                     ik = 0;
                 }
-                if (!Int32.TryParse(DefaultPack.HelpData.Substring(10, 2), out minute))
+                if (!Int32.TryParse(DefaultPack.HelpData.Substring(12, 2), out minute))
                 {
                     minute = 0;
                 }
-                if (!Int32.TryParse(DefaultPack.HelpData.Substring(12, 2), out hour))
+                if (!Int32.TryParse(DefaultPack.HelpData.Substring(10, 2), out hour))
                 {
                     hour = 0;
                 }

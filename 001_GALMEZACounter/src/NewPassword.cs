@@ -56,8 +56,8 @@ namespace GALMEZA.Counter
         public override void WriteGroup(string data)  
         {
             base.WriteGroup(data);
-            // Unlike Write, this does not increment CountWriteCommands.
             AddPacs(DefaultPack);
+            CountWriteCommands += 1;
         }
 
     }

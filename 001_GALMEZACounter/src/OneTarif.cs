@@ -101,10 +101,8 @@ public class OneTarif : Field
 									}
 								}else{
 									int k = 4 ;
-									// st is one character longer than the tail after index 4, so
-									// the Substring call throws and is logged, and AnswerWrite
-									// stays null.
-									int st = b.Length - k + 1;
+									// st is the whole tail after index 4.
+									int st = b.Length - k;
 									if(k < b.Length && st > 0)
 									{
 										AnswerWrite = b.Substring(k, st) ;

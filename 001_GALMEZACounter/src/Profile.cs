@@ -97,9 +97,8 @@ namespace GALMEZA.Counter
 			TimeSpan ts = new TimeSpan();
 
 			ts = Time_End - Time_Start;
-			// Only ts.Days is checked, so a negative span of under a day passes and Read then
-			// sends nothing.
-			if ((ts.Days >= 0) && (ts.Days <= 60))
+			// An end before the start is refused, as is a span of more than 60 days.
+			if ((ts >= TimeSpan.Zero) && (ts.Days <= 60))
 			{
 				this.time_Start = Time_Start;
 				this.time_End = Time_End;
@@ -304,14 +303,24 @@ namespace GALMEZA.Counter
 				int i = 0;
 				bool isExist = false;
 				// The loop stops at the first record with the same index and overwrites it, so a
-				// re-read slot never gains a second entry.
+				// re-read slot never gains a second entry; the totals drop the old record and take
+				// the new one.
 				for (; (i < list.Count) && (isExist != true); i++)
 				{
 					if (list[i].Index == index)
 					{
 						isExist = true;
+						if (list[i].Result == StatesResult.Правильный)
+						{
+							summaA -= list[i].ImpulseA;
+							summaR -= list[i].ImpulseR;
+						}
 						list[i] = item;
-						
+						if (item.Result == StatesResult.Правильный)
+						{
+							summaA += countAIndicated;
+							summaR += countRIndicated;
+						}
 					}
 				}
 				//если не нашли ранее такой же записи, то нужно добавить в список

@@ -666,6 +666,14 @@ namespace GALMEZA.Counter
         /// <param name="indexZone">заменить индекс временной зоны</param>
         private void ChangeZones(ref DailyTarifs oldDay, DailyTarifs newday, int indexZone)
         {
+            // Пустой день (после ClearTarifs) получает зоны с индексами образца
+            if (oldDay.zones.Count == 0)
+            {
+                foreach (Zone zone in newday.zones)
+                {
+                    oldDay.zones.Add(new Zone(0, 0, 0, 1, oldDay.Month, oldDay.DayOfWeek, zone.IndexZon, StatesResult.Правильный));
+                }
+            }
             if (indexZone < oldDay.zones.Count && oldDay.zones.Count == newday.zones.Count)
             {
                 if (indexZone == 1)
@@ -1239,13 +1247,14 @@ namespace GALMEZA.Counter
             }
 
             /// <summary>
-            /// Joins the pairs from GetTarifOnDay into one string with no separators.
+            /// Joins the pairs from GetTarifOnDay into one string with no separators; null when the
+            /// day shows nothing.
             /// </summary>
             public string TarifsToStr()
             {
                 string output = null;
                 string[] temp = GetTarifOnDay();
-                for (int i = 0; i < temp.Length; i++)
+                for (int i = 0; temp != null && i < temp.Length; i++)
                 {
                     output += temp[i];
                 }

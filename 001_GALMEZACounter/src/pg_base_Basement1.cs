@@ -364,8 +364,9 @@ namespace GALMEZA.Counter
                 }
                 #endregion
 
-                // One spare column and two spare rows are added to the array.
-                string[,] temp = new string[colLength + 1, rowLength + 2];
+                // One column per pair (the gaps between pairs and one spare) and two spare rows are
+                // added to the array.
+                string[,] temp = new string[colLength + (tables.Length + 1) / 2, rowLength + 2];
 
                 System.Text.Encoding encoding = System.Text.Encoding.GetEncoding(1251);
 
@@ -386,13 +387,13 @@ namespace GALMEZA.Counter
                     {
                         // After an even table, the next table starts two rows below its data.
                         // After an odd table, the position goes back to row 0, at one column past
-                        // the odd table's width.
+                        // the wider table of the pair.
                         row = tables[i].Rows.Count + 2;
                     }
                     else
                     {
                         row = 0;
-                        col = tables[i].Columns.Count + 1;
+                        col += Math.Max(tables[i - 1].Columns.Count, tables[i].Columns.Count) + 1;
                     }
                 }
                 #endregion

@@ -41,7 +41,8 @@ namespace GALMEZA
         Boolean found = false;
         Int32 start = 0;
         for (Int32 i = modembuf.Count, j = start; j < i; j++) {
-          for (Int32 l = 0; l < modemComAnswerCount; l++) {
+          // The list is tried from its end, so "CONNECT 9600" comes before "CONNECT".
+          for (Int32 l = modemComAnswerCount - 1; l >= 0; l--) {
             Byte[] str = ASCIIEncoding.ASCII.GetBytes(modemComAnswer[l]);
             Int32 k = j + str.Length;
             Int32 end = str.Length - 1;

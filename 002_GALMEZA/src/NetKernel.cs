@@ -302,7 +302,7 @@ namespace GALMEZA
                     }
                     isDisposed = true;
                     // Every channel is closed under the lock. Disconnected ones are removed
-                    // afterwards, outside it.
+                    // afterwards, under it again, since the watcher thread removes too.
                     foreach (TCPChannel hbg in channels)
                     {
                         if (hbg != null)
@@ -318,7 +318,9 @@ namespace GALMEZA
                 }
                 if (flag)
                 {
-                    for (int i = 0; i < channels.Count;i++ )
+                    // Walks back, so a removal skips no channel.
+                    lock (this)
+                    for (int i = channels.Count - 1; i >= 0; i--)
                     {
                         if (channels[i] != null)
                             if (!channels[i].IsConnect)
@@ -340,6 +342,8 @@ namespace GALMEZA
             {
                 while (isWork)
                 {
+                    // OnConnect adds under the same lock.
+                    lock (this)
                     if (channels.Count > 0)
                     {
                         int i = 0;
@@ -396,6 +400,7 @@ namespace GALMEZA
                         buffer = System.Text.Encoding.ASCII.GetBytes(message);
 
                         sockclient.SendTo(buffer, endPoint);
+                        sockclient.Close();
                         if (onRequestSend != null)
                         {
                             onRequestSend(message + " --> " + endPoint.ToString());
@@ -1477,6 +1482,7 @@ namespace GALMEZA
             }
             bool answerGet;
             long sendTime;
+            Thread transmitterThread;
             long frequency;
             int countRetry;
             Packet currentPacket;
@@ -1571,10 +1577,12 @@ namespace GALMEZA
                         //остановка предыдущего потока
                         Stop();
                     }
-                    // Gives a thread stopped just above time to see the Stop state before a new
-                    // loop thread is created.
+                    // The previous loop thread must end (it may be waiting on the send queue) before
+                    // a new one is created, or it would see Work again and run beside it.
+                    if (transmitterThread != null)
+                        transmitterThread.Join();
                     Thread.Sleep(10);
-                    Thread transmitterThread = new Thread(DoWork);
+                    transmitterThread = new Thread(DoWork);
                     transmitterThread.Name = "threadEvoTrans";
                     transmitterThread.Priority = ThreadPriority.Highest;
                     // sendTime 0 makes the first timeout check succeed at once. answerGet true
@@ -1657,9 +1665,10 @@ namespace GALMEZA
                                     countRetry++;
                                     // Retries are counted per received reply. A wrong reply goes
                                     // to the receive queue only when retries are off or the
-                                    // counter reaches MaxCountRetry. Otherwise the same packet is
-                                    // sent again on the next timeout.
-                                    if (!setting.EnableRetry || countRetry == setting.MaxCountRetry)
+                                    // counter reaches MaxCountRetry (timeouts may have brought it
+                                    // there already). Otherwise the same packet is sent again on
+                                    // the next timeout.
+                                    if (!setting.EnableRetry || countRetry >= setting.MaxCountRetry)
                                     {
                                         if (!ReceiveQueuePacks.Deposit(currentPacket))
                                             Log.Message(LogLevel.Error, "ProTransceiver.Receiving() ReceiveQueuePacks not deposit pack: " + currentPacket.Name);
@@ -1830,7 +1839,10 @@ namespace GALMEZA
             /// <param name="packet"></param>
             private void Send(Packet packet)
             {
-                if (channel == null && !channel.IsConnect && packet != null)
+                // Only a missing channel stops here. A channel still connecting skips the write
+                // below and the timeout repeats the packet; one that closes stops the transmission
+                // through its state change.
+                if (channel == null && packet != null)
                 {
                     NetKernel.Log.Message(NetKernel.LogLevel.Error, this + " канал передачи закрыт, передача данных остановлена");
                     this.Stop();
@@ -1944,7 +1956,7 @@ namespace GALMEZA
                         // After MaxCountRetry unanswered attempts the packet is checked (Answer is
                         // null, so the result is Нет_ответа) and delivered, and the counter
                         // restarts for the next packet.
-                        if ((countRetry == setting.MaxCountRetry) || !setting.EnableRetry)
+                        if ((countRetry >= setting.MaxCountRetry) || !setting.EnableRetry)
                         {
                             countRetry = 0;
                             currentPacket.Cheak();
@@ -2049,8 +2061,10 @@ namespace GALMEZA
                     while (state == TransceiverStates.Work)
                     {
                         // The next packet is sent only after the receive timeout for the current
-                        // one has passed and no reply is being processed. Each loop pass then
+                        // one has passed and no reply is being processed; Receive takes the same
+                        // lock, so a reply waits until the packet is sent. Each loop pass then
                         // sleeps 1 ms.
+                        lock (this)
                         if (!isReseiveWork)
                             if (IsReceiveTimeout())
                             {

@@ -250,9 +250,8 @@ namespace GALMEZA
         {
             Cell cell = first;
 
-            // Equals is called on the stored item, so a null stored in a queue of reference types
-            // throws here.
-            while ((cell != null) && !cell.Item.Equals(item))
+            // The static Equals matches a stored null with a null key and skips it otherwise.
+            while ((cell != null) && !Equals(cell.Item, item))
                 cell = cell.next;
 
             result = cell;

@@ -35,25 +35,25 @@ namespace GALMEZA
     public ChannelSetting Setting_sp
     {
       get { return setting_serial; }
-      set { setting_serial = value; }
+      set { setting_serial = value; list[0] = value; channels[0].Setting = value; }
     }
     /// <summary>TCP settings</summary>
     public ChannelSetting Setting_tcp
     {
       get { return setting_tcp; }
-      set { setting_tcp = value; }
+      set { setting_tcp = value; list[1] = value; channels[1].Setting = value; }
     }
     /// <summary>Возвращает настройки для последовательного порта канала serial_comun</summary>
     public ChannelSetting Setting_com_sp
     {
       get { return setting_serial_comun; }
-      set { setting_serial_comun = value; }
+      set { setting_serial_comun = value; list[2] = value; channels[2].Setting = value; }
     }
     /// <summary>TCP settings</summary>
     public ChannelSetting Setting_com_tcp
     {
       get { return setting_tcp_comun; }
-      set { setting_tcp_comun = value; }
+      set { setting_tcp_comun = value; list[3] = value; channels[3].Setting = value; }
     }
     /// <summary> Возращает список всех настроек </summary>
     public System.Collections.Generic.List<ChannelSetting>
@@ -72,9 +72,9 @@ namespace GALMEZA
     /// <summary> Конструктор класса </summary>
     public Transport()
     {
-      // Defaults are written before the objects go into the list, and setting_serial, setting_tcp,
-      // setting_serial_comun and setting_tcp_comun stay the same objects, so the list and the
-      // channels see later edits through the Setting_* properties.
+      // Defaults are written before the objects go into the list; the list and the channels see
+      // later edits through the Setting_* properties, and a Setting_* setter puts its new object
+      // into both.
       Sdt();
       // List order is serial, tcp, serial_comun, tcp_comun, the same as the channels list, so one
       // index points to the matching pair.
@@ -88,9 +88,7 @@ namespace GALMEZA
     /// <summary> Установка параметров по умолчанию </summary>
     public void Sdt()
     {
-      // Sdt only rewrites fields, so the settings objects created at construction keep these
-      // values even if it is called again later. Objects set through the Setting_* setters get the
-      // new values instead.
+      // Sdt only rewrites fields of the current settings objects, the list's and the channels'.
       setting_serial.ChannelType = ChannelType.serial;
       setting_serial.EnableForse = true;
       setting_serial.EnableRetry = true;
@@ -158,14 +156,12 @@ namespace GALMEZA
       var tcp_comun = new NetKernel.TCPChannel();
       tcp_comun.ChannelType = ChannelType.tcp_comun;
       tcp_comun.Setting = setting_tcp_comun;
-      // This runs inside the constructor, so no one outside has subscribed yet and the handlers
-      // are not attached here. Subscribers added later reach only channels passed to SetChannel.
-      if (OnChannelStateChange != null) {
-        serial.OnChannelStateChange += OnChannelStateChange;
-        tcp.OnChannelStateChange += OnChannelStateChange;
-        serial_comun.OnChannelStateChange += OnChannelStateChange;
-        tcp_comun.OnChannelStateChange += OnChannelStateChange;
-      }
+      // This runs inside the constructor, before anyone outside subscribes, so the channels are
+      // attached to ChannelStateChange, which hands each change to the subscribers of the moment.
+      serial.OnChannelStateChange += ChannelStateChange;
+      tcp.OnChannelStateChange += ChannelStateChange;
+      serial_comun.OnChannelStateChange += ChannelStateChange;
+      tcp_comun.OnChannelStateChange += ChannelStateChange;
       // Positions 0 to 3 here are the indexes that SetChannel replaces.
       channels.Add(serial);
       channels.Add(tcp);
@@ -191,13 +187,20 @@ namespace GALMEZA
           channels[index] = channel;
           // A null channel makes this line throw after the slot has already been set to null. The
           // exception is logged and the slot stays null.
-          channels[index].OnChannelStateChange += OnChannelStateChange;
+          channels[index].OnChannelStateChange += ChannelStateChange;
         }
       }
       catch (Exception ex) {
         // Failures are written to the log and not rethrown, so the caller cannot tell whether the
         // swap happened.
         Log.Message(LogLevel.Error, this + ". SetChannel: " + ex.Message);
+      }
+    }
+    //Передает изменение состояния канала подписчикам транспорта
+    private void ChannelStateChange(IChannel channel, ChannelStateArg arg)
+    {
+      if (OnChannelStateChange != null) {
+        OnChannelStateChange(channel, arg);
       }
     }
     /// <summary> Закрытие всех каналов </summary>

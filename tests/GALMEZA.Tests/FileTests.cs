@@ -80,6 +80,11 @@ namespace GALMEZA.Tests
             Assert.StartsWith("Счетчик;Заводской номер;Версия", lines[0]);
             Assert.StartsWith("Дата;актив энергия T.1", lines[3]);
             Assert.StartsWith("15.03.2024 14:25:30;" + (123.456).ToString(), lines[4]);
+
+            // пары таблиц встают одна за другой: за шириной более широкой таблицы пары
+            ExportData.ExportToCsv(file, energy, info, info, info, info);
+            string[] head = File.ReadAllLines(file, Encoding.GetEncoding(1251))[0].Split(';');
+            Assert.Equal(new[] { "Счетчик", "Счетчик" }, new[] { head[10], head[16] });
         }
 
         [Fact]

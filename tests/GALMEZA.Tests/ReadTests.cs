@@ -50,14 +50,14 @@ namespace GALMEZA.Tests
             f.Control.AddDevice("12345002", "111111", "111111", "22222", "0", "A");
             f.Control.SetDeviceField();
             Device m = Read(new[] { Clock }, FieldsName.дата_время);
-            var table = Enumerable.Range(1, 4).SelectMany(t => new[] {
+            var table = new[] { "3313\t3313Y0000X00000000000" }.Concat(Enumerable.Range(1, 4).SelectMany(t => new[] {
                 string.Format("1{0}\t1{0}{1:00000000}{2:00000000}", "89AB"[t - 1], t * 100000, t * 10000),
                 string.Format("330{0}\t330{0}Y{1:00000000}{2:00000000}", t - 1, t * 90000, t * 9000),
                 string.Format("331{0}\t331{0}Y{1:00000000}{2:00000000}", t - 1, t * 80000, t * 8000),
                 string.Format("0{0}0324\t0{0}{1:00000000}{2:00000000}", "BCDE"[t - 1], t * 50000, 0),
                 string.Format("0{0}0224\t0{0}{1:00000000}{2:00000000}", "BCDE"[t - 1], t * 40000, 0) })
                 .Concat(new[] { "4510\t4510" + string.Concat(Enumerable.Range(1, 6).Select(i => (i * 1000).ToString("00000000"))),
-                                "4511\t4511" + new string('0', 47) + "5", "E\tE00012345" }).ToArray();
+                                "4511\t4511" + new string('0', 47) + "5", "E\tE00012345" })).ToArray();
             m.energyForMonth.CountMonthForRead = 2;
             Read(table, FieldsName.энергия, FieldsName.энергия_на_начало_суток, FieldsName.энергия_на_начало_месяца, FieldsName.энергия_по_фазам);
             f.Control.SetReadingField(FieldsName.энергия, 1);
@@ -65,13 +65,16 @@ namespace GALMEZA.Tests
 
             Assert.Equal(new[] { 100.0, 200, 300, 400 }, m.energy.ListEnergy.Select(e => e.Active));
             Assert.Equal(N(10, "N3"), m.energy.ListEnergy[0].ReactiveS);
-            Assert.Equal(new[] { 90.0, 180, 270, 360, 80, 160, 240, 320 }, m.energyBeginDay.ListEnergy.Select(e => e.Active));
+            Assert.Equal(new[] { 90.0, 180, 270, 360, 80, 160, 240, 0 }, m.energyBeginDay.ListEnergy.Select(e => e.Active));
+            Assert.Equal(StatesResult.Неправильный, m.energyBeginDay.ListEnergy[7].Result);
             Assert.Equal(new DateTime(2024, 3, 14), m.energyBeginDay.ListEnergy[4].Date);
             Assert.Equal(new[] { 50.0, 100, 150, 200 }, m.energyForMonth.MonthEnergy1[0].EnergyM.Select(e => e.Active));
             Assert.Equal(new[] { 40.0, 80, 120, 160 }, m.energyForMonth.MonthEnergy1[1].EnergyM.Select(e => e.Active));
             Assert.Equal(new[] { 1.0, 2, 3 }, m.EnergyPhase.ListEnergy.Take(3).Select(e => e.Active));
             Assert.Equal(-0.005, m.EnergyPhase.ListEnergy[5].Reactive, 6);
             Assert.Equal(PhaseSign.Negative, m.EnergyPhase.ListEnergy[5].Sign);
+            Assert.Equal(6, m.EnergyPhase.GetSummaA, 6);
+            Assert.Equal(14.995, m.EnergyPhase.GetSummaR, 6);
             // сегодня, вчера, с начала месяца до вчера, этот месяц, прошлый месяц
             Assert.Equal(new[] { 20.0, 20, 60, 100, 20 }, m.UsingEnergy[1].usingEnergy.Take(5).Select(e => Math.Round(e.Active, 6)));
             Assert.Equal("12345", f.Control.Devices[1].energyCEO.GetValueFromRead(0));
@@ -102,6 +105,10 @@ namespace GALMEZA.Tests
             Assert.Equal("Профиль мощности", lines[3]);
             Assert.Equal(3, lines.Length - 5);
             Assert.EndsWith(";" + (0.1).ToString(m.profile.format_P) + ";" + (0.11).ToString(m.profile.format_P), lines[5]);
+
+            // получас 13:00 перечитан верно: итог берет его вместо прежней записи
+            Read(new string[] { "1E0696\t1E3000064000A000032000B", "1E\t1E30000C8001E0000640014" }, FieldsName.профиль_мощности);
+            Assert.Equal(0.05, m.profile.SummaA, 6);
         }
 
         [Fact]
@@ -144,6 +151,7 @@ namespace GALMEZA.Tests
             Assert.Equal(new[] { 3, 2, 1 }, new[] { m.tarifChange.Пиковая, m.tarifChange.Ночная, m.tarifChange.Полупиковая });
             Assert.Equal("Откл", m.oneTarif_4.GetValueFromRead(0));
             Assert.True(m.shedule.EnableMultiTarif);
+            Assert.Null(new Shedule.DailyTarifs(1, 1).TarifsToStr());
             Assert.Equal("06", m.indicationTime.GetValueFromRead(0));
             Assert.Equal(new[] { "Актив энергия 1 тариф", "Сумма актив энергии" }, m.Indication.ListResult[0].ListNameIndication);
             Assert.Equal(new[] { "P A актив", "P B актив" }, m.Indication.ListResult[4].ListNameIndication);
@@ -160,17 +168,18 @@ namespace GALMEZA.Tests
         {
             Device m = f.Meters("T", "A", "12345001");
             f.Table("10200\t10Y0005040325061700100403250617", "10201\t10Y0015040325061700200403250617",
-                    "10202\t10Y0005250325061700100403250617", "10\t10N");
+                    "10202\t10Y0020040325061700250403250617", "10203\t10Y0005250325061700100403250617", "10\t10N");
             f.Control.SetReadingField(FieldsName.журнал_событий_3, 0);
             // ответ неверной длины (пустая ячейка) повторяется до MaxCountRetry раз
-            Assert.Equal(3, f.Run().Count(r => r.StartsWith("#0011234510203")));
+            Assert.Equal(3, f.Run().Count(r => r.StartsWith("#0011234510204")));
             var events = m.journal_2.Jevents;
             Assert.Equal(32, events.Count);
             Assert.Equal(new DateTime(2017, 6, 25, 4, 5, 0), events[0].timeStart);
             Assert.Equal(0, events[0].state);
             Assert.Equal(2, events[1].state);
-            Assert.Equal(StatesResult.Неправильный, events[2].result);
-            Assert.Equal(StatesResult.Нет_События, events[3].result);
+            Assert.Equal(1, events[2].state);
+            Assert.Equal(StatesResult.Неправильный, events[3].result);
+            Assert.Equal(StatesResult.Нет_События, events[4].result);
             Assert.Equal("Нет события", m.journal_2.ListValueRead[31]);
 
             // C16: все журналы помечаются для нового показа

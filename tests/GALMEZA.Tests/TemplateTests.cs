@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Text;
 using GALMEZA.Counter;
 using Xunit;
 using static GALMEZA.NetKernel;
@@ -65,6 +66,12 @@ namespace GALMEZA.Tests
             File.WriteAllLines(again, new[] { "[Data file]", "категория_потребителя;07" });
             Assert.False(loaded.ReadParamsFromFile(again));
             Assert.Equal("00", loaded.category.ListValueWrite.Single());
+
+            // единое расписание на весь год расходится по всем дням
+            File.WriteAllLines(again, new[] { File.ReadLines(file).First(), "тарифный_план;02", "тарифы;01070001;11220001" },
+                               Encoding.GetEncoding(1251));
+            Assert.True(loaded.ReadParamsFromFile(again));
+            Assert.All(loaded.shedule.Tarifs, day => Assert.Equal(new[] { 7, 22 }, day.zones.Select(z => z.Hour)));
         }
     }
 }

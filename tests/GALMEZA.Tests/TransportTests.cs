@@ -42,6 +42,39 @@ namespace GALMEZA.Tests
             Assert.Equal("Нет ответа", meter.softVersion.GetValueFromRead(0));
         }
 
+        [Fact]
+        public void WrongReplyAfterTimeoutsIsHandedOn()
+        {
+            f.Table("24\t24012345");
+            Device meter = f.Meters("T", "A", "12345009");
+            f.Control.SetReadingField(FieldsName.версия_микропрограммы, 0);
+            // счетчик молчит на три запроса, а на четвертый отвечает ответом неверной длины
+            f.Stub.Addresses.Add("001");
+            int asked = 0;
+            System.Action<string> print = f.Stub.Print;
+            f.Stub.Print = s => { print(s); if (s.StartsWith("#009") && ++asked == 3) f.Stub.Addresses.Add("009"); };
+            try
+            {
+                Assert.Equal(4, f.Run().Count(r => r.StartsWith("#0091234524")));
+            }
+            finally { f.Stub.Print = print; f.Stub.Addresses.Clear(); }
+            Assert.Equal(StatesResult.Ошибка_Длины, meter.softVersion.Result);
+        }
+
+        [Fact]
+        public void TransportSettingsAndStatesReachItsChannels()
+        {
+            Transport t = new Transport();
+            string seen = null;
+            t.OnChannelStateChange += (c, a) => seen = a.message;
+            ChannelSetting setting = new ChannelSetting();
+            t.Setting_tcp = setting;
+            Assert.Same(setting, t.GetChannel(ChannelType.tcp).Setting);
+            Assert.Same(setting, t.SettingsList[1]);
+            t.GetChannel(ChannelType.tcp).Close();
+            Assert.Equal("Закрыт", seen);
+        }
+
         [Theory]
         [InlineData(Framing.RS485, ConnectType.communicator_RS485)]
         [InlineData(Framing.Radio, ConnectType.communicator_radio)]

@@ -40,7 +40,7 @@ namespace GALMEZA.Tests
         public void TemplateSettingsWrittenToOneMeter()
         {
             Device m = Opened("T", "A", "K\tKN", "J\tJY", "04\t04Y", "05\t05Y", "G\tGY", "11\t11Y", "00\t00YY", "=K\t=KY000",
-                              "0F\t0FY", "06\t06Y", "01\t01Y", "03\t03Y", "14\t14Y");
+                              "0F\t0FY", "06\t064", "01\t01Y", "03\t03Y", "14\t14Y");
             Device template = f.Control.StdDevice;
             template.shedule.ClearValueFromWrite();
             template.shedule.AddValueToWrite("01070001");
@@ -66,8 +66,10 @@ namespace GALMEZA.Tests
             Assert.Equal(StatesResult.Неправильный, m.category.Result);
             Assert.False(m.category.WriteComplite);
             foreach (Field written in new Field[] { m.limitEnergy, m.limitPowerOne, m.sezon, m.Loading, m.Indication, m.resetEnergy,
-                                                    m.shedule, m.Weekend, m.timeCorrecture, m.calibrationClock, m.speed })
+                                                    m.shedule, m.Weekend, m.timeCorrecture, m.calibrationClock })
                 Assert.Equal("записано", written.AnswerWrite);
+            // ответ без Y и N показывается текстом
+            Assert.Equal("064", m.speed.AnswerWrite);
         }
 
         [Fact]
