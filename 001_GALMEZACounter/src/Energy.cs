@@ -530,7 +530,6 @@ namespace GALMEZA.Counter
 
                             em.Active = ia;
                             em.Reactive = ir;
-                            em.Result = this.Result;
 
                         }
                         else
@@ -555,8 +554,8 @@ namespace GALMEZA.Counter
 
                             em.Active = ia;
                             em.Reactive = 0;
-                            em.Result = this.Result;
                         }
+                        em.Result = this.Result;
                     }
                     // Если нет ответа Y
                     else

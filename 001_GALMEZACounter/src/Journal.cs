@@ -180,8 +180,7 @@ namespace GALMEZA.Counter
 							{
 								var_dtEnd = new DateTime(yi, moi, di, hi, mi, si);
 								j_ev.timeEnd = var_dtEnd;
-								// A bad start date keeps its -1.
-								if (j_ev.state != -1) j_ev.state = 0;
+								// The state stays as the start date left it (0, or -1 for a bad one).
 							}
 							catch
 							{

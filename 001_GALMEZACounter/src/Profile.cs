@@ -316,22 +316,17 @@ namespace GALMEZA.Counter
 							summaR -= list[i].ImpulseR;
 						}
 						list[i] = item;
-						if (item.Result == StatesResult.Правильный)
-						{
-							summaA += countAIndicated;
-							summaR += countRIndicated;
-						}
 					}
 				}
 				//если не нашли ранее такой же записи, то нужно добавить в список
 				if (isExist != true)
 				{
 					list.Add(item);
-					if (item.Result == StatesResult.Правильный)
-					{
-						summaA += countAIndicated;
-						summaR += countRIndicated;
-					}
+				}
+				if (item.Result == StatesResult.Правильный)
+				{
+					summaA += countAIndicated;
+					summaR += countRIndicated;
 				}
 			}
 			catch (Exception ex)

@@ -1581,7 +1581,6 @@ namespace GALMEZA
                     // a new one is created, or it would see Work again and run beside it.
                     if (transmitterThread != null)
                         transmitterThread.Join();
-                    Thread.Sleep(10);
                     transmitterThread = new Thread(DoWork);
                     transmitterThread.Name = "threadEvoTrans";
                     transmitterThread.Priority = ThreadPriority.Highest;
