@@ -16,13 +16,13 @@ namespace GALMEZA
             }
         }
 
-        private static double seconds;
+        private static double milliseconds;
 
-        public static double Seconds
+        public static double Milliseconds
         {
             get
             {
-                return seconds;
+                return milliseconds;
             }
         }
 
@@ -33,20 +33,20 @@ namespace GALMEZA
             // Win32S and Win32Windows are kept alongside Win32NT so every Windows platform ID
             // takes the performance-counter path.
             isWindows = p == PlatformID.Win32Windows || p == PlatformID.Win32NT || p == PlatformID.Win32S;
-            // Primes the cached value so Seconds is not left at its default before the first
+            // Primes the cached value so Milliseconds is not left at its default before the first
             // explicit call.
             Realtime();
         }
 
         /// <summary>
-        /// Returns milliseconds since startup despite the names Seconds and seconds. The same value
-        /// is also cached in Seconds, which only changes when this is called.
+        /// Returns milliseconds since startup. The same value is also cached in Milliseconds,
+        /// which only changes when this is called.
         /// </summary>
         public static double Realtime()
         {
             if (isWindows)
             {
-                seconds = WindowsPerformanceCounter.GetMiliseconds();
+                milliseconds = WindowsPerformanceCounter.GetMiliseconds();
             }
             else
             {
@@ -58,9 +58,9 @@ namespace GALMEZA
                 //Environment.TickCount can wrap to negative values 
 
                 //so it isnt quite safe to string battery events to time set by Environment.Tickcount.
-                seconds = (DateTime.UtcNow - utcStart).TotalMilliseconds;
+                milliseconds = (DateTime.UtcNow - utcStart).TotalMilliseconds;
             }
-            return seconds;
+            return milliseconds;
         }
 
         /// <summary>

@@ -79,7 +79,7 @@ namespace GALMEZA.Tests
             Thread.Sleep(30);
             double t1 = Clock.Realtime();
             Assert.InRange(t1 - t0, 25, 1000);
-            Assert.Equal(t1, Clock.Seconds);
+            Assert.Equal(t1, Clock.Milliseconds);
         }
     }
 }
