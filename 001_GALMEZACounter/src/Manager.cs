@@ -172,7 +172,7 @@ namespace GALMEZA.Counter
                 selectChannel = 0;
                 if (!Load())
                 {
-                    transport.Sdt();
+                    transport.SetDefaults();
                     selectChannel = 0;
                     for (int i = 0; i < transport.Channels.Count; i++)
                     {

@@ -75,7 +75,7 @@ namespace GALMEZA
       // Defaults are written before the objects go into the list; the list and the channels see
       // later edits through the Setting_* properties, and a Setting_* setter puts its new object
       // into both.
-      Sdt();
+      SetDefaults();
       // List order is serial, tcp, serial_comun, tcp_comun, the same as the channels list, so one
       // index points to the matching pair.
       list.Add(setting_serial);
@@ -86,9 +86,9 @@ namespace GALMEZA
       InitChannels();
     }
     /// <summary> Установка параметров по умолчанию </summary>
-    public void Sdt()
+    public void SetDefaults()
     {
-      // Sdt only rewrites fields of the current settings objects, the list's and the channels'.
+      // SetDefaults only rewrites fields of the current settings objects, the list's and the channels'.
       setting_serial.ChannelType = ChannelType.serial;
       setting_serial.EnableForse = true;
       setting_serial.EnableRetry = true;
@@ -131,14 +131,14 @@ namespace GALMEZA
     /// <returns>Канал заданного типа или null</returns>
     public IChannel GetChannel(ChannelType type)
     {
-      IChannel reTur = null;
+      IChannel result = null;
       Int32 i = 0;
       Int32 count = channels.Count;
       while ((i < count) && (channels[i].ChannelType != type)) i++;
       if (i < count) {
-        reTur = channels[i];
+        result = channels[i];
       }
-      return reTur;
+      return result;
     }
 
     //Инциализация каналов информации
