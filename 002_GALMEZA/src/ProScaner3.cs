@@ -81,7 +81,7 @@ namespace GALMEZA
         /// <returns>true if data was found; false if not found and bank was cleared</returns>
         public bool Scan(byte[] buf, out byte[] data)
         {
-            bool f = false;
+            bool found = false;
             data = null;
 
             AddToBank(buf);
@@ -89,7 +89,7 @@ namespace GALMEZA
             int count = bank.Count;
             // Only the first complete frame is returned per call, and frames still in the bank
             // need further calls to come out.
-            while (position < count && !f)
+            while (position < count && !found)
             {
                 // A later start byte replaces an earlier one, so a frame always begins at the last
                 // start byte before its stop byte.
@@ -107,17 +107,17 @@ namespace GALMEZA
 
                         // Both markers are kept in the frame: with the start at 2 and the stop at
                         // 6, the frame is 5 bytes.
-                        int cnt = stopByteIndex - startByteIndex + 1;
-                        data = new byte[cnt];
+                        int sizePack = stopByteIndex - startByteIndex + 1;
+                        data = new byte[sizePack];
                         
-                        bank.CopyTo(startByteIndex, data, 0, cnt);
-                        f = true;
+                        bank.CopyTo(startByteIndex, data, 0, sizePack);
+                        found = true;
                     }
                 }
                 position++;
             }
 
-            if (f)
+            if (found)
             {
                 ClearStopBytes();
             }
@@ -136,7 +136,7 @@ namespace GALMEZA
                 }
             }
 
-            return f;
+            return found;
         }
 
         void AddToBank(byte[] buf)
