@@ -257,14 +257,14 @@ namespace GALMEZA
                             // The client number is the count before this channel is added, plus
                             // one.
                             int clientN = channels.Count + 1;
-                            TCPChannel hbg = new TCPChannel(socket);
+                            TCPChannel channel = new TCPChannel(socket);
                             
-                            channels.Add(hbg);                            
+                            channels.Add(channel);                            
 
                             Log.Message(LogLevel.Info,"{0}. Совершено подключение: {1}, Client {2}", name, socket.RemoteEndPoint.ToString(), clientN);
                             if (onClientAdd != null)
                             {
-                                string s = hbg.RemoteEndPoint.ToString();
+                                string s = channel.RemoteEndPoint.ToString();
                                 if (onClientAdd != null)
                                     onClientAdd(s);
                             }                            
@@ -293,7 +293,7 @@ namespace GALMEZA
             public void Dispose()
             {
                 isWork = false;
-                bool flag = false;
+                bool closed = false;
                 lock (this)
                 {
                     if (isDisposed)
@@ -303,20 +303,20 @@ namespace GALMEZA
                     isDisposed = true;
                     // Every channel is closed under the lock. Disconnected ones are removed
                     // afterwards, under it again, since the watcher thread removes too.
-                    foreach (TCPChannel hbg in channels)
+                    foreach (TCPChannel channel in channels)
                     {
-                        if (hbg != null)
-                            hbg.Close();
-                        Log.Message(LogLevel.Info, "{0}. отключение канала связи ", name, hbg.Name);
+                        if (channel != null)
+                            channel.Close();
+                        Log.Message(LogLevel.Info, "{0}. отключение канала связи ", name, channel.Name);
                     }
                     if (listenerSocket != null)
                     {
                         listenerSocket.Close();
                     }
                     Log.Message(LogLevel.Info, "{0} закрытие...", name);
-                    flag = true;
+                    closed = true;
                 }
-                if (flag)
+                if (closed)
                 {
                     // Walks back, so a removal skips no channel.
                     lock (this)
@@ -347,14 +347,14 @@ namespace GALMEZA
                     if (channels.Count > 0)
                     {
                         int i = 0;
-                        bool f=false;
+                        bool removed=false;
                         // At most one disconnected channel is removed per pass. Each pass then
                         // sleeps 1 ms.
-                        while (i < channels.Count&& !f)
+                        while (i < channels.Count&& !removed)
                         {
                             if (!channels[i].IsConnect)
                             {
-                                f = true;
+                                removed = true;
                                 Log.Message(LogLevel.Info, "{0}. удален канал связи {1}", name, channels[i].Name);
                                 if (onClientDel != null)
                                 {
@@ -384,7 +384,7 @@ namespace GALMEZA
             /// <returns></returns>
             public bool SendRequest(string address,int port, string message, out string errorMessage)
             {
-                bool flag = false;
+                bool sent = false;
                 errorMessage = null;
                 try
                 {
@@ -396,8 +396,7 @@ namespace GALMEZA
                         // with no reply awaited.
                         Socket sockclient = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
 
-                        byte[] buffer = null;
-                        buffer = System.Text.Encoding.ASCII.GetBytes(message);
+                        byte[] buffer = System.Text.Encoding.ASCII.GetBytes(message);
 
                         sockclient.SendTo(buffer, endPoint);
                         sockclient.Close();
@@ -407,20 +406,20 @@ namespace GALMEZA
                         }
                         errorMessage = "Сообщение отправлено '" + message + "' --> " + endPoint;
                         NetKernel.Log.Message(LogLevel.Send, string.Format("Send {0} to '{1}'", message, endPoint));
-                        flag = true;
+                        sent = true;
                     }
                     else
                     {
-                        flag = false;
+                        sent = false;
                     }
                 }
                 catch (Exception ex)
                 {
-                    flag = false;
+                    sent = false;
                     errorMessage = "ошибка отправки: " + ex.Message;
                     NetKernel.Log.Message(LogLevel.Error, "ошибка отправки: " + ex.Message);
                 }
-                return flag;
+                return sent;
             }
         }
         /// <summary>
@@ -962,13 +961,12 @@ namespace GALMEZA
                     answerValue = null;
                     // A prepared packet starts as Нет_ответа until a reply is checked.
                     result = StatesResult.Нет_ответа;
-                    byte[] array1 = new byte[] { 13 };
-                    byte[] buffer1 = array1;
-                    byte[] buffer2 = encoding.GetBytes(transferString);
+                    byte[] terminator = new byte[] { 13 };
+                    byte[] transferBytes = encoding.GetBytes(transferString);
                     // The checksum covers every byte before it, including the start symbol. The
                     // frame is then text, the checksum and a final 13.
-                    string s = GenerateCS(buffer2);
-                    transferString = transferString + s + encoding.GetString(buffer1);
+                    string s = GenerateCS(transferBytes);
+                    transferString = transferString + s + encoding.GetString(terminator);
                     buff = encoding.GetBytes(transferString);
                 }
                 catch (Exception ex)
@@ -984,11 +982,10 @@ namespace GALMEZA
                     answerValue = null;
                     result = StatesResult.Нет_ответа;
                     transferString = s;
-                    byte[] array1 = new byte[] { 13 };
-                    byte[] buffer1 = array1;
-                    byte[] buffer2 = encoding.GetBytes(transferString);
-                    string check_cc = GenerateCS(buffer2);
-                    transferString = transferString +check_cc + encoding.GetString(buffer1);
+                    byte[] terminator = new byte[] { 13 };
+                    byte[] transferBytes = encoding.GetBytes(transferString);
+                    string check_cc = GenerateCS(transferBytes);
+                    transferString = transferString +check_cc + encoding.GetString(terminator);
                     buff = encoding.GetBytes(transferString);
 
                 }
@@ -1022,7 +1019,7 @@ namespace GALMEZA
                 byte check_cc = 0;
                 for (int i = 0; i < s.Length; i++)
                 {
-                    check_cc += (byte)s[i];
+                    check_cc += s[i];
                 }
                 string res = string.Format("{0:X}", check_cc);
                 if (res.Length < 2)
@@ -1127,8 +1124,7 @@ namespace GALMEZA
             public override int GetHashCode()
             {
                 
-                string s = Key;                
-                return s.GetHashCode();
+                return Key.GetHashCode();
             }
             #endregion
             public void Deductive()
@@ -1143,8 +1139,8 @@ namespace GALMEZA
                             // The reply is taken to end in two checksum characters followed by the
                             // terminator. The checksum is recomputed over everything before those
                             // three characters.
-                            string a = GenerateCS(encoding.GetBytes(s.Substring(0, s.Length - 3)));
-                            if ((a != s.Substring(s.Length - 3, 2)))
+                            string checksum = GenerateCS(encoding.GetBytes(s.Substring(0, s.Length - 3)));
+                            if ((checksum != s.Substring(s.Length - 3, 2)))
                             {
                                 result = StatesResult.Ошибка_КС;                                
                             }
@@ -1197,9 +1193,9 @@ namespace GALMEZA
                             // configured address.
                             if (s != null && s.Length > 4)
                             {
-                                string ss = s.Substring(1, 3);
-                                string ss2 = address_r.Substring(0, 3);
-                                if ((ss != ss2))
+                                string replyAddress = s.Substring(1, 3);
+                                string ownAddress = address_r.Substring(0, 3);
+                                if ((replyAddress != ownAddress))
                                     result = StatesResult.Ошибка_Адреса;
                             }
                             else
@@ -1234,8 +1230,8 @@ namespace GALMEZA
                         // returns Ошибка_Длины at once.
                         if (s != null && s.Length == length)
                         {
-                            string a = GenerateCS(encoding.GetBytes(s.Substring(0, s.Length - 3)));
-                            if ((a != s.Substring(s.Length - 3, 2)))
+                            string checksum = GenerateCS(encoding.GetBytes(s.Substring(0, s.Length - 3)));
+                            if ((checksum != s.Substring(s.Length - 3, 2)))
                             {
                                 result = StatesResult.Ошибка_КС;                                
                             }
@@ -1312,9 +1308,9 @@ namespace GALMEZA
                         {
                             // The copied frame includes both the start and end bytes. Example:
                             // start at 2 and end at 9 gives 8 bytes.
-                            int length2 = (i + 1 - startBytePosition);
-                            b = new byte[length2];
-                            Array.Copy(inbuffer, startBytePosition, b, 0, length2);
+                            int frameLength = (i + 1 - startBytePosition);
+                            b = new byte[frameLength];
+                            Array.Copy(inbuffer, startBytePosition, b, 0, frameLength);
                             // The whole input buffer is zeroed after a frame is cut out, so bytes
                             // after the end byte are lost.
                             Array.Clear(inbuffer, 0, inbuffer.Length);
@@ -1634,7 +1630,7 @@ namespace GALMEZA
                                 }
                                 #region получаем красивую строку
                                 
-                                string srr = currentPacket.Answer;
+                                string answer = currentPacket.Answer;
 
                                 if (NetKernel.Log.EnableChannelReceive)
                                 {
@@ -1642,10 +1638,10 @@ namespace GALMEZA
                                     // The loop runs over the decoded string while indexing the
                                     // byte array. This matches one byte to one character of code
                                     // page 866.
-                                    for (int i = 0; i < srr.Length; i++)
+                                    for (int i = 0; i < answer.Length; i++)
                                     {
                                         if (datas[i] != 0)
-                                            s += srr[i];
+                                            s += answer[i];
                                     }
                                     Log.Message(NetKernel.LogLevel.Receiv,"\"" + s + "\" - " + currentPacket.Name + " Результат = " + ResultToString(currentPacket.Result));
                                 }
@@ -1710,7 +1706,7 @@ namespace GALMEZA
                     if (inbuffer != null && inbuffer.Length>0)
                     {
                         int i = 0, l = inbuffer.Length;
-                        bool f = false;
+                        bool escaped = false;
                         //126 - start1
                         //1 - start2
                         //0 - widNoResponse:144 / noWid:0
@@ -1731,7 +1727,7 @@ namespace GALMEZA
                                     // An escaped 94 becomes 126 and an escaped 93 becomes 125. Any
                                     // other byte after 125 is copied unchanged and the flag is
                                     // cleared.
-                                    if (f)
+                                    if (escaped)
                                     {
                                         if (inbuffer[i] == 94)
                                             b = 126;
@@ -1739,11 +1735,11 @@ namespace GALMEZA
                                             b = 125;
                                     }
                                     list.Add(b);
-                                    f = false;
+                                    escaped = false;
 
                                 }
                                 else
-                                    f = true;
+                                    escaped = true;
 
 
                             }
@@ -1866,14 +1862,14 @@ namespace GALMEZA
                         #region получаем красивую строку
                         if (NetKernel.Log.EnableChannelReceive)
                         {
-                            string srr = null;
-                            char[] cc = Packet.encoding.GetChars(s);
-                            for (int i = 0; i < cc.Length; i++)
+                            string line = null;
+                            char[] chars = Packet.encoding.GetChars(s);
+                            for (int i = 0; i < chars.Length; i++)
                             {
                                 if (s[i] != 0)
-                                    srr += cc[i];
+                                    line += chars[i];
                             }
-                            Log.Message(NetKernel.LogLevel.Send,"\"{0}\" - {1}", srr, packet.Name);
+                            Log.Message(NetKernel.LogLevel.Send,"\"{0}\" - {1}", line, packet.Name);
                         }
                         #endregion
 
@@ -1889,7 +1885,7 @@ namespace GALMEZA
             /// новая функция проверки приема и отправки посылок
             /// </summary>
             /// <returns></returns>
-            private double WaitNewPackTimeout2()
+            private double WaitNewPackTimeLeft()
             {
                 long timeread;
                 Performance.QueryPerformanceCounter(out timeread);
@@ -1898,8 +1894,7 @@ namespace GALMEZA
                 // difference of 25,000 ticks give 2.5 ms, and with WaitNewPackTimeOut 1000 the
                 // result is 997.5.
                 double time = ((double)(timeread - sendTime) * 1000) / (double)frequency;
-                double etime = setting.WaitNewPackTimeOut - time;
-                return etime;
+                return setting.WaitNewPackTimeOut - time;
             }
             /// <summary>
             /// если ли есть таймаут приема
@@ -1915,8 +1910,8 @@ namespace GALMEZA
 
                     // Elapsed milliseconds since the last send, by the same tick-to-ms formula. A
                     // sendTime of 0 always makes this count as a timeout.
-                    double dewTime = ((double)(timeread - sendTime) * 1000) / (double)frequency;
-                    result = (dewTime >= setting.TimeOut);
+                    double elapsed = ((double)(timeread - sendTime) * 1000) / (double)frequency;
+                    result = (elapsed >= setting.TimeOut);
                 }
                 catch (Exception ex)
                 {
@@ -1992,10 +1987,10 @@ namespace GALMEZA
                 {
                     try
                     {
-                        // sendTime is sampled just before the call, so WaitNewPackTimeout2 returns
+                        // sendTime is sampled just before the call, so WaitNewPackTimeLeft returns
                         // almost the full WaitNewPackTimeOut as the queue wait.
                         Performance.QueryPerformanceCounter(out sendTime);
-                        if (!SendQueuePacks.Fetch(out currentPacket, WaitNewPackTimeout2()))
+                        if (!SendQueuePacks.Fetch(out currentPacket, WaitNewPackTimeLeft()))
                         {
                             // If no packet arrives within the wait, transmission stops on its own.
                             // Start must be called again to resume.
@@ -2110,8 +2105,7 @@ namespace GALMEZA
                 get
                 {
                     LogMes s = null;
-                    bool flag = queueMessaging.Fetch(out s);
-                    if (flag)
+                    if (queueMessaging.Fetch(out s))
                     {
                         return s;
                     } 
@@ -2254,7 +2248,7 @@ namespace GALMEZA
             {
                 if (enableLog && enableLogSaveToFile)
                 {
-                    bool f = false;
+                    bool created = false;
                     try
                     {
                         if (!Directory.Exists(AppDomain.CurrentDomain.BaseDirectory + "\\Logs"))
@@ -2275,13 +2269,13 @@ namespace GALMEZA
                                 sw.WriteLine(s);
                             }
                         }
-                        f = true;
+                        created = true;
                     }
                     catch 
                     {
-                        f = false;
+                        created = false;
                     }
-                    if (f)
+                    if (created)
                     {
                         Thread t = new System.Threading.Thread(ActivityThread);
                         t.Name = "threadSaveLog";
@@ -2330,15 +2324,15 @@ namespace GALMEZA
                 {
                     #region Get credit of time for now ticks
                     //Get current ticks
-                    DateTime timeNow1 = DateTime.UtcNow;
+                    DateTime timeNow = DateTime.UtcNow;
                     //Produce calculus difference time of ticks
-                    TimeSpan ts1 = timeNow1 - timewriten;
+                    TimeSpan sinceWritten = timeNow - timewriten;
 
                     // The difference is normally never negative, so the log is flushed on every
                     // pass, about every 20 ms.
-                    if (ts1.TotalSeconds >= 0)
+                    if (sinceWritten.TotalSeconds >= 0)
                     {
-                        timewriten = timeNow1;
+                        timewriten = timeNow;
                         //запись лога из очереди в файл
                         DoSaveLog();
                     }
@@ -2438,8 +2432,7 @@ namespace GALMEZA
         /// <returns></returns>
         public static Logger NewLogger()
         {
-            Logger l = new StdLogger();
-            return l;
+            return new StdLogger();
         }
         /// <summary>
         /// выводит сообщение об ошибке в окне
@@ -2683,8 +2676,7 @@ namespace GALMEZA
 
             private SerialPort NewPort()
             {
-                SerialPort s = new SerialPort(portName, baudRate);
-                return s;
+                return new SerialPort(portName, baudRate);
             }
             public string PortName
             {
@@ -2954,15 +2946,15 @@ namespace GALMEZA
                             #region получаем красивую строку
                             if (NetKernel.Log.EnablePortReceive)
                             {
-                                char[] cc = Packet.encoding.GetChars(buff);
+                                char[] chars = Packet.encoding.GetChars(buff);
 
-                                string srr = null;
-                                for (int i = 0; i < cc.Length; i++)
+                                string line = null;
+                                for (int i = 0; i < chars.Length; i++)
                                 {
                                     if (buff[i] != 0)
-                                        srr += cc[i];
+                                        line += chars[i];
                                 }
-                                Log.Message(NetKernel.LogLevel.Send, "{0}", srr);
+                                Log.Message(NetKernel.LogLevel.Send, "{0}", line);
                             }
                             #endregion
                         }
@@ -3000,17 +2992,16 @@ namespace GALMEZA
                         int k = serialport.BytesToRead;
                         if (k > 0)
                         {
-                            byte[] ff = null;
-                            ff = new byte[k];
-                            int l = serialport.Read(ff, 0, k);
+                            byte[] received = new byte[k];
+                            int l = serialport.Read(received, 0, k);
 
                             #region формируем строку для вывода
-                            if (NetKernel.Log.EnablePortReceive && ff != null)
+                            if (NetKernel.Log.EnablePortReceive && received != null)
                             {
                                 string hex = null;
                                 for (int i = 0; i < l; i++)
                                 {
-                                    hex += ff[i].ToString("X2") + " ";
+                                    hex += received[i].ToString("X2") + " ";
                                 }
 
                                 Log.Message(NetKernel.LogLevel.Receiv, "'{0}'", hex);
@@ -3022,9 +3013,9 @@ namespace GALMEZA
                             // scanner, never to both.
                             if (IsModemCommand)
                             {
-                                scanerModemCommandsAnswer.Scan(ff, OnModemStatus);                                
+                                scanerModemCommandsAnswer.Scan(received, OnModemStatus);                                
 
-                                if (scanerModem.Scan(ff, out buffer))
+                                if (scanerModem.Scan(received, out buffer))
                                 {
                                     string s = encoding.GetString(buffer);
                                     if (OnModemStatus != null)
@@ -3033,7 +3024,7 @@ namespace GALMEZA
                             }
                             else
                             {
-                                if (scanerCounter.Scan(ff, out buffer))
+                                if (scanerCounter.Scan(received, out buffer))
                                 {
                                     if (OnMessageDeposite!=null)
                                         OnMessageDeposite(buffer);
@@ -3068,11 +3059,11 @@ namespace GALMEZA
                         if (isConnect && serialport.IsOpen)
                         {
 
-                            long timeCount2;
-                            Performance.QueryPerformanceCounter(out timeCount2);
+                            long timeCount;
+                            Performance.QueryPerformanceCounter(out timeCount);
 
-                            double countTime2 = ((double)(timeCount2 - timeread) * 1000) / (double)frequency;
-                            if (countTime2 >= 50)
+                            double countTime = ((double)(timeCount - timeread) * 1000) / (double)frequency;
+                            if (countTime >= 50)
                             {
                                 int k = serialport.BytesToRead;
                                 if (k > 0)
@@ -3279,9 +3270,9 @@ namespace GALMEZA
             public TCPChannel()
             {
                 InitScan();
-                IPAddress ipA = null;
-                IPAddress.TryParse("127.0.0.1", out ipA);
-                remoteEndPoint = new IPEndPoint(ipA, 1);
+                IPAddress address = null;
+                IPAddress.TryParse("127.0.0.1", out address);
+                remoteEndPoint = new IPEndPoint(address, 1);
 
                 name = "IP:" + remoteEndPoint.ToString();
                 isConnect = false;
@@ -3418,14 +3409,14 @@ namespace GALMEZA
                         #region получаем красивую строку
                         if (NetKernel.Log.EnablePortReceive)
                         {
-                            char[] cc = Packet.encoding.GetChars(buff);
-                            string srr = null;
-                            for (int ii = 0; ii < cc.Length; ii++)
+                            char[] chars = Packet.encoding.GetChars(buff);
+                            string line = null;
+                            for (int ii = 0; ii < chars.Length; ii++)
                             {
                                 if (buff[ii] != 0)
-                                    srr += cc[ii];
+                                    line += chars[ii];
                             }
-                            Log.Message(NetKernel.LogLevel.Send, "'{0}'", srr);
+                            Log.Message(NetKernel.LogLevel.Send, "'{0}'", line);
                         }
                         #endregion
 
@@ -3487,7 +3478,7 @@ namespace GALMEZA
             /// </summary>
             public bool Open()
             {
-                bool g = false;
+                bool result = false;
                 try
                 {
                     if (isRunConnect)
@@ -3510,17 +3501,17 @@ namespace GALMEZA
                         // Up to three connect attempts. Each failure in OnConnect calls TryConnect
                         // again, and after the last one the channel reports failure and closes.
                         Connect(remoteEndPoint, 3);
-                        g = true;
+                        result = true;
                     }
                     else
-                        g= false;
+                        result= false;
                 }
                 catch (Exception ex)
                 {
                     Log.Message(LogLevel.Error, "Ошибка открытия TCP соединения: " + ex.Message);
-                    g = false;
+                    result = false;
                 }
-                return g;
+                return result;
             }
             /// <summary>
             /// закрывает сокет
@@ -3587,18 +3578,18 @@ namespace GALMEZA
                 if (isConnect)
                 {
 
-                    Thread csvThread = new Thread(DoReceive);
-                    csvThread.Start();
+                    Thread receiveThread = new Thread(DoReceive);
+                    receiveThread.Start();
                     NetKernel.Log.Message(LogLevel.Info, name + ". Запущен процесс чтения данных");
                 }
             }
             private void DoReceive()
             {
-                while (ReadByte()) { }
+                while (ReadChunk()) { }
                 NetKernel.Log.Message(LogLevel.Info, name + ". Процесс чтения остановлен");
             }
 
-            private bool ReadByte()
+            private bool ReadChunk()
             {
                 while (isConnect && socket != null)
                 {
@@ -3627,12 +3618,12 @@ namespace GALMEZA
                             return false;
                         }
                         int length = receiveBufferCount;
-                        byte[] buff2 = new byte[length];
-                        Array.Copy(buff, buff2, length);
+                        byte[] chunk = new byte[length];
+                        Array.Copy(buff, chunk, length);
                         byte[] buffer = null;
                         // Chunks are copied so the scanner never sees bytes left over from a
                         // previous, longer receive.
-                        if (scanerCounter.Scan(buff2, out buffer))
+                        if (scanerCounter.Scan(chunk, out buffer))
                         {
                             if (OnMessageDeposite != null)
                                 OnMessageDeposite(buffer);
