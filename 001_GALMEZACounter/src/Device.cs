@@ -201,7 +201,7 @@ namespace GALMEZA.Counter
         public Speed speed = new Speed();
         public TimeToWait timeToWait = new TimeToWait();
 
-        public TestPriborа testPriborа = new TestPriborа();
+        public TestPribor testPribor = new TestPribor();
         public Frequency frequency = new Frequency();
         // Тарифный план
         public TarifAreaPlan tarifAreaPlan = new TarifAreaPlan();
@@ -924,7 +924,7 @@ namespace GALMEZA.Counter
 
             // The device test uses the same symbol for read and write; only the reply length of 13
             // ties them together.
-            SetAndAdd(testPriborа, r_address, r_address, null,
+            SetAndAdd(testPribor, r_address, r_address, null,
             FieldsName.тест_прибора,
             "#", "T", true, 13,
             "#", "T", true, 13,

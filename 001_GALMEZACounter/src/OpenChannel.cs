@@ -202,7 +202,7 @@ namespace GALMEZA.Counter
     /// Self-test field. The character at position 5 holds the outcome, Y or N, and the four
     /// characters from position 6 are shown with it.
     /// </summary>
-    public class TestPriborа : Field
+    public class TestPribor : Field
     {
         public override void Computing()
         {
@@ -251,7 +251,7 @@ namespace GALMEZA.Counter
             }
             catch (Exception ex)
             {
-                Log.Message(LogLevel.Error, "TestPriborа::Computing() error: " + ex.Message);
+                Log.Message(LogLevel.Error, "TestPribor::Computing() error: " + ex.Message);
             }
         }
         public override void Read()
@@ -298,7 +298,7 @@ namespace GALMEZA.Counter
             }
             catch (Exception ex)
             {
-                Log.Message(LogLevel.Error, "TimeToWaitа::Computing() error: " + ex.Message);
+                Log.Message(LogLevel.Error, "TimeToWait::Computing() error: " + ex.Message);
             }
         }
         public override void Read()
@@ -372,7 +372,7 @@ namespace GALMEZA.Counter
             }
             catch (Exception ex)
             {
-                Log.Message(LogLevel.Error, "Frequencyа::Computing() error: " + ex.Message);
+                Log.Message(LogLevel.Error, "Frequency::Computing() error: " + ex.Message);
             }
         }
         public override void Read()

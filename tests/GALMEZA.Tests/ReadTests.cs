@@ -132,7 +132,7 @@ namespace GALMEZA.Tests
             Assert.Equal(N(2.5, "N2"), m.limitPowerOne.GetValueFromRead(0));
             Assert.Equal("Телеметрия", m.Loading.GetValueFromRead(0));
             Assert.Equal(N(50, "N2"), m.frequency.GetValueFromRead(0));
-            Assert.Equal("Тест пройден КС: 1A2B", m.testPriborа.GetValueFromRead(0));
+            Assert.Equal("Тест пройден КС: 1A2B", m.testPribor.GetValueFromRead(0));
             Assert.Equal("010", m.timeToWait.GetValueFromRead(0));
         }
 
