@@ -342,8 +342,7 @@ namespace GALMEZA.Counter
                 {
                     if (counterIndex < listOfDevice.Count)
                     {
-                        string key = null;
-                        key = listOfDevice[counterIndex].Key(Name);
+                        string key = listOfDevice[counterIndex].Key(Name);
 
                         DateTime time = listOfDevice[counterIndex].Time.TimeCounter;
 
@@ -376,8 +375,7 @@ namespace GALMEZA.Counter
                     {
                         if (listOfDevice[counterIndex].IsOpenWrite)
                         {
-                            string key = null;
-                            key = listOfDevice[counterIndex].Key(Name);
+                            string key = listOfDevice[counterIndex].Key(Name);
                             Field field = null;
                             if (listOfField.TryGetValue(key, out field))
                             {
@@ -422,8 +420,7 @@ namespace GALMEZA.Counter
                     {
                         if (listOfDevice[i].IsOpenWrite)
                         {
-                            string key = null;
-                            key = listOfDevice[i].Key(Name);
+                            string key = listOfDevice[i].Key(Name);
                             Field field = null;
                             if (listOfField.ContainsKey(key))
                             {

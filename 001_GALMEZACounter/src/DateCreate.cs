@@ -45,17 +45,17 @@ namespace GALMEZA.Counter
 						if (Result == StatesResult.Правильный)
 						{
 							timeCounter = new DateTime(yi, moi, di, hi, ei, mi, 0);
-							int var_intWeekDay = (int)timeCounter.DayOfWeek;
+							int dayOfWeek = (int)timeCounter.DayOfWeek;
 							string weekDay = null;
-							if ((0 <= var_intWeekDay) && (var_intWeekDay < 8)) // день недели
+							if ((0 <= dayOfWeek) && (dayOfWeek < 8)) // день недели
 							{
 								// The DayOfWeek value is 0 to 6, and it is used to index the short
 								// weekday names.
-								weekDay = Utilites.WeekdayShort[var_intWeekDay];
+								weekDay = Utilites.WeekdayShort[dayOfWeek];
 							}
-							string var_strDtTime = timeCounter.ToString("HH:mm:ss") + " " + weekDay + " " + timeCounter.ToString("yyyy.MM.dd");
+							string dateTimeText = timeCounter.ToString("HH:mm:ss") + " " + weekDay + " " + timeCounter.ToString("yyyy.MM.dd");
 
-							AddValueToRead(var_strDtTime);
+							AddValueToRead(dateTimeText);
 						}
 						else
 						{

@@ -142,14 +142,12 @@ namespace GALMEZA.Counter
 							if ((int.TryParse(s2.Substring(10, 2), out v)) && (0 < v && v < 13)) { moi = v; } else { Result = StatesResult.Неправильный; }
 							if ((int.TryParse(s2.Substring(12, 2), out v))) { yi = (2000 + v); } else { Result = StatesResult.Неправильный; }
 							
-							DateTime var_dtStart;
 							try
 							{
 								// Range checks don't stop impossible dates such as 31 February, so
 								// the constructor can still throw; the catch marks the start as
 								// state -1 and the record as Неправильный.
-								var_dtStart = new DateTime(yi, moi, di, hi, mi, si);
-								j_ev.timeStart = var_dtStart;
+								j_ev.timeStart = new DateTime(yi, moi, di, hi, mi, si);
 								j_ev.state = 0;
 							}
 							catch
@@ -175,11 +173,9 @@ namespace GALMEZA.Counter
 							if ((int.TryParse(s2.Substring(10, 2), out v)) && (0 < v && v < 13)) { moi = v; } else { Result = StatesResult.Неправильный; }
 							if ((int.TryParse(s2.Substring(12, 2), out v))) { yi = (2000 + v); } else { Result = StatesResult.Неправильный; }
 
-							DateTime var_dtEnd;
 							try
 							{
-								var_dtEnd = new DateTime(yi, moi, di, hi, mi, si);
-								j_ev.timeEnd = var_dtEnd;
+								j_ev.timeEnd = new DateTime(yi, moi, di, hi, mi, si);
 								// The state stays as the start date left it (0, or -1 for a bad one).
 							}
 							catch

@@ -41,7 +41,7 @@ public class LimitEnergy : Field
 							double d = 0.0;
 							if(Int32.TryParse(b, out itemp))
 							{
-								d = (double)itemp *scale ;
+								d = itemp *scale ;
 							}
 							else
 							{

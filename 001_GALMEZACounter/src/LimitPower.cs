@@ -55,7 +55,7 @@ public class LimitPower : Field
 					double d = 0.0;
 					if(Int32.TryParse(b.Substring(0, 4), out itemp))
 					{
-						d = (double)itemp * this.scale ;
+						d = itemp * this.scale ;
 
 					}else{
 						d = 0.0;
@@ -67,7 +67,7 @@ public class LimitPower : Field
 					d = 0.0;
 					if(Int32.TryParse(b.Substring(4, 4), out itemp))
 					{
-						d = (double)itemp * this.scale ;
+						d = itemp * this.scale ;
 
 					}else{
 						d = 0.0;
@@ -79,7 +79,7 @@ public class LimitPower : Field
 					d = 0.0;
 					if(Int32.TryParse(b.Substring(8, 4), out itemp))
 					{
-						d = (double)itemp * this.scale ;
+						d = itemp * this.scale ;
 
 					}else{
 						d = 0.0;
@@ -91,7 +91,7 @@ public class LimitPower : Field
 					d = 0.0;
 					if(Int32.TryParse(b.Substring(12, 4), out itemp))
 					{
-						d = (double)itemp * this.scale ;
+						d = itemp * this.scale ;
 
 					}else{
 						d = 0.0;

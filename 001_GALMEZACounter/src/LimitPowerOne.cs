@@ -47,7 +47,7 @@ public class LimitPowerOne : Field
 								// the text kept for comparison differs.
 								if(Int32.TryParse(b, out itemp))
 								{
-									d = (double)itemp * scale ;
+									d = itemp * scale ;
 
 								}else{
 									d = 0.0;

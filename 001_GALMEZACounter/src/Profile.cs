@@ -343,8 +343,7 @@ namespace GALMEZA.Counter
 		/// </summary>
 		public int GetHalh(DateTime Time)
 		{
-			int halh = 0;
-			halh = ((Time.Day-1) * 48) +
+			int halh = ((Time.Day-1) * 48) +
 				(Time.Hour * 2) +
 				(Time.Minute / 30);
 			if ((Time.Month % 2) == 0)
