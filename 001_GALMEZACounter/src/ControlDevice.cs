@@ -839,10 +839,10 @@ namespace GALMEZA.Counter
             {
                 if (NetKernel.SendQueuePacks.Count > 0)
                 {
-                    int did = NetKernel.SendQueuePacks.RemoveItems(field.DefaultPack);
-                    if (did > 0)
+                    int removed = NetKernel.SendQueuePacks.RemoveItems(field.DefaultPack);
+                    if (removed > 0)
                     {
-                        NetKernel.Log.Message(LogLevel.Debug, "{0} delete {1}", field.Name, did);
+                        NetKernel.Log.Message(LogLevel.Debug, "{0} delete {1}", field.Name, removed);
                     }
                 }
             }
@@ -1416,24 +1416,24 @@ namespace GALMEZA.Counter
                                     {
                                         if (s1.Length > 0)
                                         {
-                                            string[] vmas = s1.Split(';');
+                                            string[] values = s1.Split(';');
 
-                                            if (vmas != null)
+                                            if (values != null)
                                             {
                                                 // Lines that do not have exactly 8 fields are
                                                 // skipped silently. Returns true if at least one
                                                 // device was added.
-                                                if (vmas.Length == 8)
+                                                if (values.Length == 8)
                                                 {
 
-                                                    string dname = vmas[0],
-                                                               ctype = vmas[1],
-                                                               cvers = vmas[2],
-                                                           cserialn = vmas[3],
-                                                           cpassword = vmas[4],
-                                                           caddress = vmas[5],
-                                                           cpasswrite = vmas[6],
-                                                           cpasswritegr = vmas[7];
+                                                    string dname = values[0],
+                                                               ctype = values[1],
+                                                               cvers = values[2],
+                                                           cserialn = values[3],
+                                                           cpassword = values[4],
+                                                           caddress = values[5],
+                                                           cpasswrite = values[6],
+                                                           cpasswritegr = values[7];
 
                                                     // The password and address are rejoined into the
                                                     // 8-character string. The write password is also

@@ -160,7 +160,7 @@ namespace GALMEZA.Counter
         private Weeekend weekend = new Weeekend();  
         private Indication indication = new Indication(); 
         //
-        public FixingEnergy resetEnergy = new FixingEnergy();
+        public FixingEnergy fixingEnergy = new FixingEnergy();
         public ResetZero resetZero = new ResetZero();
         //
         public Journal journal_0 = new Journal(); //Все журналы
@@ -747,7 +747,7 @@ namespace GALMEZA.Counter
             "#", "_", true, 9,
             null, null);
 
-            SetAndAdd(resetEnergy, r_address, r_address, null, 
+            SetAndAdd(fixingEnergy, r_address, r_address, null, 
             FieldsName.фиксация_энергии,
             null, null, false, 9,
             "#", "0F", true, 10,
@@ -2375,14 +2375,14 @@ namespace GALMEZA.Counter
                         this.usingEnergy[k].usingEnergy[3].Result = em.Result;//
                     }
 
-                    for (int i = 0; i < this.energyForMonth.MonthEnergy1.Length; i++)
+                    for (int i = 0; i < this.energyForMonth.MonthEnergies.Length; i++)
                     {
-                        EnergyForMonth.MonthEnergy mote= this.energyForMonth.MonthEnergy1[i];
-                        if (mote != null)
+                        EnergyForMonth.MonthEnergy monthEnergy= this.energyForMonth.MonthEnergies[i];
+                        if (monthEnergy != null)
                         {
-                            for (int j = 0; j < mote.EnergyM.Count; j++)
+                            for (int j = 0; j < monthEnergy.EnergyM.Count; j++)
                             {
-                                EM em = mote.EnergyM[j];
+                                EM em = monthEnergy.EnergyM[j];
                                 int k = em.Tarif - 1;//вычитаем энергию на начало месяца по тарифам
 
                                 // Month i is stored at slot i+4. The first month is also
@@ -2422,11 +2422,11 @@ namespace GALMEZA.Counter
 
 
 
-                            }//for (int j = 0; j < mote.EnergyM.Count; j++)
+                            }//for (int j = 0; j < monthEnergy.EnergyM.Count; j++)
 
-                        }//if (mote != null)
+                        }//if (monthEnergy != null)
 
-                    }//for (int i = 0; i < this.energyForMonth.MonthEnergy1.Length; i++)
+                    }//for (int i = 0; i < this.energyForMonth.MonthEnergies.Length; i++)
 
                 }//if (this.energyForMonth.CountRead > 0)
             }//if (this.energy.Count > 0)

@@ -45,7 +45,7 @@ namespace GALMEZA.Counter
             set { currentEnergy = value; }
         }
 
-        public MonthEnergy[] MonthEnergy1
+        public MonthEnergy[] MonthEnergies
         {
             get { return this.monthEnergy; }
         }

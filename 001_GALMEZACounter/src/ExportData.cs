@@ -610,7 +610,7 @@ namespace GALMEZA.Counter
         {
             try
             {
-                if (device.energyForMonth.MonthEnergy1 != null && device.energyForMonth.MonthEnergy1.Length > 0)
+                if (device.energyForMonth.MonthEnergies != null && device.energyForMonth.MonthEnergies.Length > 0)
                 {
                     // Reserves 24 rows for the monthly block. Index and Tarif are both 1-based and
                     // are reduced by one before use.
@@ -625,19 +625,19 @@ namespace GALMEZA.Counter
                     int col = 0;
                     col++;
 
-                    for (int j = 0; j < device.energyForMonth.MonthEnergy1.Length; j++)
+                    for (int j = 0; j < device.energyForMonth.MonthEnergies.Length; j++)
                     {
-                        if (device.energyForMonth.MonthEnergy1[j] != null)
+                        if (device.energyForMonth.MonthEnergies[j] != null)
                         {
-                            int index = device.energyForMonth.MonthEnergy1[j].Index - 1;
-                            table.Rows[row + index][col - 1] = device.energyForMonth.MonthEnergy1[j].Date.ToString("dd.MM.yyyy HH:mm:ss");
+                            int index = device.energyForMonth.MonthEnergies[j].Index - 1;
+                            table.Rows[row + index][col - 1] = device.energyForMonth.MonthEnergies[j].Date.ToString("dd.MM.yyyy HH:mm:ss");
 
-                            if (device.energyForMonth.MonthEnergy1[j].EnergyM != null)
+                            if (device.energyForMonth.MonthEnergies[j].EnergyM != null)
                             {
-                                for (int i = 0; i < device.energyForMonth.MonthEnergy1[j].EnergyM.Count; i++)
+                                for (int i = 0; i < device.energyForMonth.MonthEnergies[j].EnergyM.Count; i++)
                                 {
-                                    int tarif = device.energyForMonth.MonthEnergy1[j].EnergyM[i].Tarif - 1;
-                                    EM em = device.energyForMonth.MonthEnergy1[j].EnergyM[i];
+                                    int tarif = device.energyForMonth.MonthEnergies[j].EnergyM[i].Tarif - 1;
+                                    EM em = device.energyForMonth.MonthEnergies[j].EnergyM[i];
 
                                     if (em != null)
                                     {

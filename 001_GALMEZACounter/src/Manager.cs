@@ -249,7 +249,7 @@ namespace GALMEZA.Counter
         /// </summary>
         public bool StartTransmit()
         {
-            bool isS = false;
+            bool isStarted = false;
             try
             {
                 if (Channel != null)
@@ -257,7 +257,7 @@ namespace GALMEZA.Counter
                     if (Channel.IsConnect)
                     {
                         EvoTransceiver.Start();
-                        isS = true;
+                        isStarted = true;
                     }
                     else
                     {
@@ -267,27 +267,27 @@ namespace GALMEZA.Counter
                             // using it.
                             System.Threading.Thread.Sleep(50);
                             EvoTransceiver.Start();
-                            isS = true;
+                            isStarted = true;
                         }
                         else
                         {
-                            isS = false;
+                            isStarted = false;
                             NetKernel.SendQueuePacks.Clear();
                         }
                     }
                 }
                 else
                 {
-                    isS = false;
+                    isStarted = false;
                     NetKernel.SendQueuePacks.Clear();
                 }
 
-                return isS;
+                return isStarted;
             }
             catch (Exception e)
             {
                 Log.Message(LogLevel.Error, "Manager::StartTransmit() error "+ e.Message);
-                return isS;
+                return isStarted;
             }
         }
         

@@ -68,8 +68,8 @@ namespace GALMEZA.Tests
             Assert.Equal(new[] { 90.0, 180, 270, 360, 80, 160, 240, 0 }, m.energyBeginDay.ListEnergy.Select(e => e.Active));
             Assert.Equal(StatesResult.Неправильный, m.energyBeginDay.ListEnergy[7].Result);
             Assert.Equal(new DateTime(2024, 3, 14), m.energyBeginDay.ListEnergy[4].Date);
-            Assert.Equal(new[] { 50.0, 100, 150, 200 }, m.energyForMonth.MonthEnergy1[0].EnergyM.Select(e => e.Active));
-            Assert.Equal(new[] { 40.0, 80, 120, 160 }, m.energyForMonth.MonthEnergy1[1].EnergyM.Select(e => e.Active));
+            Assert.Equal(new[] { 50.0, 100, 150, 200 }, m.energyForMonth.MonthEnergies[0].EnergyM.Select(e => e.Active));
+            Assert.Equal(new[] { 40.0, 80, 120, 160 }, m.energyForMonth.MonthEnergies[1].EnergyM.Select(e => e.Active));
             Assert.Equal(new[] { 1.0, 2, 3 }, m.EnergyPhase.ListEnergy.Take(3).Select(e => e.Active));
             Assert.Equal(-0.005, m.EnergyPhase.ListEnergy[5].Reactive, 6);
             Assert.Equal(PhaseSign.Negative, m.EnergyPhase.ListEnergy[5].Sign);

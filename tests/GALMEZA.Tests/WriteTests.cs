@@ -65,7 +65,7 @@ namespace GALMEZA.Tests
             Assert.Equal("не записано", m.category.AnswerWrite);
             Assert.Equal(StatesResult.Неправильный, m.category.Result);
             Assert.False(m.category.WriteComplite);
-            foreach (Field written in new Field[] { m.limitEnergy, m.limitPowerOne, m.sezon, m.Loading, m.Indication, m.resetEnergy,
+            foreach (Field written in new Field[] { m.limitEnergy, m.limitPowerOne, m.sezon, m.Loading, m.Indication, m.fixingEnergy,
                                                     m.shedule, m.Weekend, m.timeCorrecture, m.calibrationClock })
                 Assert.Equal("записано", written.AnswerWrite);
             // ответ без Y и N показывается текстом
