@@ -46,17 +46,17 @@ namespace GALMEZA.Counter
                 {
                     if (this.Ver == CounterVersion._A)
                     {
-                        Method_A();
+                        ComputingVersionA();
                     }
 
                     if (this.Ver == CounterVersion._B)
                     {
-                        Method_B();
+                        ComputingVersionB();
                     }
 
                     if (this.Ver == CounterVersion._D)
                     {
-                        Method_B();
+                        ComputingVersionB();
                     }
                 }
                 else
@@ -81,7 +81,7 @@ namespace GALMEZA.Counter
         /// first three are currents (scale_I) and the next three voltages (scale_V). They are
         /// unsigned: 0003E8 gives 1000 times the scale.
         /// </summary>
-        private void Method_A()
+        private void ComputingVersionA()
         {
             String A = Answer;
             String A1 = A.Substring(5, 36);
@@ -146,7 +146,7 @@ namespace GALMEZA.Counter
         /// Versions _B and _D: six 6-digit decimal fields after the first 6 answer characters.
         /// 001000 gives 1000 times the scale.
         /// </summary>
-        private void Method_B()
+        private void ComputingVersionB()
         {
             String A = Answer;
             String A1 = A.Substring(6, 36);

@@ -28,17 +28,17 @@ namespace GALMEZA.Counter
                     {
                         if (this.Ver == CounterVersion._A)
                         {
-                            Method_A();
+                            ComputingVersionA();
                         }
 
                         if (this.Ver == CounterVersion._B)
                         {
-                            Method_B();
+                            ComputingVersionB();
                         }
 
                         if (this.Ver == CounterVersion._D)
                         {
-                            Method_B();
+                            ComputingVersionB();
                         }
                     }
                     else
@@ -64,7 +64,7 @@ namespace GALMEZA.Counter
         /// Version _A layout: eight 4-character fields after the first 6 answer characters. Totals
         /// are decimal; phase values are hexadecimal with sign conversion.
         /// </summary>
-        private void Method_A()
+        private void ComputingVersionA()
         {
             String A = Answer.Substring(6, 8 * 4);
 
@@ -176,8 +176,8 @@ namespace GALMEZA.Counter
 
             PGActive *= scaleSum; 
 
-            // Output order is phases A, B, C, then the total, for each group. Method_B keeps the
-            // same order, so the display does not depend on the version.
+            // Output order is phases A, B, C, then the total, for each group. ComputingVersionB
+            // keeps the same order, so the display does not depend on the version.
             AddValueToRead(PIndA.ToString(format));
             AddValueToRead(PIndB.ToString(format));
             AddValueToRead(PIndC.ToString(format));
@@ -193,7 +193,7 @@ namespace GALMEZA.Counter
         /// phases, each a sign and 5 digits (5 + 3×6 = 23), then the same again for the second
         /// group.
         /// </summary>
-        private void Method_B()
+        private void ComputingVersionB()
         {
             String A = Answer.Substring(6, 23 * 2);
 
@@ -211,7 +211,7 @@ namespace GALMEZA.Counter
 
             // A sign character comes before each phase value. Only "-" negates; any other
             // character leaves the value positive.
-            String pmk = "+";
+            String sign = "+";
             Int32 offset = 0;
             
             if (!(Double.TryParse(A.Substring(offset, 5), out PI)))
@@ -222,7 +222,7 @@ namespace GALMEZA.Counter
             PI *= scaleSum;
 
             offset = offset + 5;
-            pmk = A.Substring(offset, 1);
+            sign = A.Substring(offset, 1);
             offset = offset + 1;
 
             if (!(Int32.TryParse(A.Substring(offset, 5), out val_int)))
@@ -230,12 +230,12 @@ namespace GALMEZA.Counter
                 val_int = 0;
             }
             PIndA = (val_int * scale);
-            if (pmk == "-")
+            if (sign == "-")
             {
                 PIndA = -PIndA;
             }
             offset = offset + 5;
-            pmk = A.Substring(offset, 1);
+            sign = A.Substring(offset, 1);
             offset = offset + 1;
 
             if (!(Int32.TryParse(A.Substring(offset, 5), out val_int)))
@@ -243,12 +243,12 @@ namespace GALMEZA.Counter
                 val_int = 0;
             }
             PIndB = (val_int * scale);
-            if (pmk == "-")
+            if (sign == "-")
             {
                 PIndB = -PIndB;
             }
             offset = offset + 5;
-            pmk = A.Substring(offset, 1);
+            sign = A.Substring(offset, 1);
             offset = offset + 1;
 
             if (!(Int32.TryParse(A.Substring(offset, 5), out val_int)))
@@ -256,7 +256,7 @@ namespace GALMEZA.Counter
                 val_int = 0;
             }
             PIndC = (val_int * scale);
-            if (pmk == "-")
+            if (sign == "-")
             {
                 PIndC = -PIndC;
             }
@@ -268,19 +268,19 @@ namespace GALMEZA.Counter
             }
             offset = offset + 5;
 
-            pmk = A.Substring(offset, 1);
+            sign = A.Substring(offset, 1);
             offset = offset + 1;
             if (!(Int32.TryParse(A.Substring(offset, 5), out val_int)))
             {
                 val_int = 0;
             }
             PGActiveA = (val_int * scale);
-            if (pmk == "-")
+            if (sign == "-")
             {
                 PGActiveA = -PGActiveA;
             }
             offset = offset + 5;
-            pmk = A.Substring(offset, 1);
+            sign = A.Substring(offset, 1);
             offset = offset + 1;
 
             if (!(Int32.TryParse(A.Substring(offset, 5), out val_int)))
@@ -288,12 +288,12 @@ namespace GALMEZA.Counter
                 val_int = 0;
             }
             PGActiveB = (val_int * scale);
-            if (pmk == "-")
+            if (sign == "-")
             {
                 PGActiveB = -PGActiveB;
             }
             offset = offset + 5;
-            pmk = A.Substring(offset, 1);
+            sign = A.Substring(offset, 1);
             offset = offset + 1;
 
             if (!(Int32.TryParse(A.Substring(offset, 5), out val_int)))
@@ -301,7 +301,7 @@ namespace GALMEZA.Counter
                 val_int = 0;
             }
             PGActiveC = (val_int * scale);
-            if (pmk == "-")
+            if (sign == "-")
             {
                 PGActiveC = -PGActiveC;
             }
