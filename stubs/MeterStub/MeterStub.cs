@@ -1,5 +1,5 @@
 // Stand-in for electricity meters on a line (a device, not rebuilt): it answers the request
-// frames of shared/PROTOCOL.md from a reply table, so that the libraries' own code runs end to end.
+// frames of the meter protocol from a reply table, so that the libraries' own code runs end to end.
 using System;
 using System.Collections.Generic;
 using System.IO;

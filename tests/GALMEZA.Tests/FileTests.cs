@@ -10,7 +10,7 @@ using static GALMEZA.NetKernel;
 
 namespace GALMEZA.Tests
 {
-    // C1, C15, K5: файл настроек, экспорт, журнал программы
+    // файл настроек, экспорт, журнал программы
     [Collection("meter")]
     public class FileTests
     {

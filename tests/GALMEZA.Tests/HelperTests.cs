@@ -7,7 +7,7 @@ using static GALMEZA.NetKernel;
 
 namespace GALMEZA.Tests
 {
-    // K6: сканеры кадров, очередь, часы и ArrayToString
+    // сканеры кадров, очередь, часы и ArrayToString
     public class HelperTests
     {
         static byte[] B(string s) { return Encoding.ASCII.GetBytes(s); }

@@ -5,7 +5,7 @@ using static GALMEZA.NetKernel;
 
 namespace GALMEZA.Tests
 {
-    // C2-C4: поиск, проверка связи и список счетчиков
+    // поиск, проверка связи и список счетчиков
     [Collection("meter")]
     public class MeterListTests
     {

@@ -4,7 +4,7 @@ using static GALMEZA.NetKernel;
 
 namespace GALMEZA.Tests
 {
-    // K1: кадр запроса, контрольная сумма и разбор ответа (PROTOCOL.md, meter 001, password 12345)
+    // кадр запроса, контрольная сумма и разбор ответа (meter 001, password 12345)
     public class PacketTests
     {
         static Packet ReadPacket(string com, int length)

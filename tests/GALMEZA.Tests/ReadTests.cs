@@ -6,7 +6,7 @@ using static GALMEZA.NetKernel;
 
 namespace GALMEZA.Tests
 {
-    // C5-C10, C16: чтение параметров счетчика через заглушку
+    // чтение параметров счетчика через заглушку
     [Collection("meter")]
     public class ReadTests
     {
@@ -182,7 +182,7 @@ namespace GALMEZA.Tests
             Assert.Equal(StatesResult.Нет_События, events[4].result);
             Assert.Equal("Нет события", m.journal_2.ListValueRead[31]);
 
-            // C16: все журналы помечаются для нового показа
+            // все журналы помечаются для нового показа
             Assert.False(m.journal_0.IsChange);
             m.ReLoadJournal();
             Assert.True(m.journal_0.IsChange && m.journal_15.IsChange);

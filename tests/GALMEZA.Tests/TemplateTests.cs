@@ -7,7 +7,7 @@ using static GALMEZA.NetKernel;
 
 namespace GALMEZA.Tests
 {
-    // C13, C14: данные шаблона, сравнение ответа с шаблоном, файл параметров прибора
+    // данные шаблона, сравнение ответа с шаблоном, файл параметров прибора
     [Collection("meter")]
     public class TemplateTests
     {

@@ -9,7 +9,7 @@ using static GALMEZA.NetKernel;
 
 namespace GALMEZA.Tests
 {
-    // K2, K3: очередь посылок через трансивер и TCP-канал к заглушке счетчика
+    // очередь посылок через трансивер и TCP-канал к заглушке счетчика
     [Collection("meter")]
     public class TransportTests
     {

@@ -6,7 +6,7 @@ using static GALMEZA.NetKernel;
 
 namespace GALMEZA.Tests
 {
-    // C11: открытие канала записи и запись значений шаблона
+    // открытие канала записи и запись значений шаблона
     [Collection("meter")]
     public class WriteTests
     {
@@ -86,7 +86,7 @@ namespace GALMEZA.Tests
             Assert.Equal(new[] { "@22222ZYED -> (no answer)", "@22222@7A -> (no answer)", "#00112345K0361 -> ~001KYB3" }, f.Run());
         }
 
-        // C12: адрес, пароль на чтение, на запись и групповой; запись о счетчике следует за ними
+        // адрес, пароль на чтение, на запись и групповой; запись о счетчике следует за ними
         [Fact]
         public void AddressAndPasswordsFollowTheMeter()
         {
