@@ -294,13 +294,13 @@ public class Weeekend : Field
 		
 		// ART meters have 32 holiday cells and other meters 16; one packet is sent per cell,
 		// numbered "01" upwards.
-		int cou = 32;
+		int cellCount = 32;
             if (IsART())
-                cou = 32;
+                cellCount = 32;
             else
-                cou = 16;
+                cellCount = 16;
 
-        for (int i = 0; i < cou; ++i)
+        for (int i = 0; i < cellCount; ++i)
 		{
 			Packet dp = new Packet(this.DefaultPack);
 			dp.EnableRead = true ;
@@ -322,23 +322,23 @@ public class Weeekend : Field
 		{
 			Packet dp = new Packet(this.DefaultPack);
 			dp.EnableWrite = true ;
-			int t = 0 ;
+			int day = 0 ;
 			// Day and month are stored as decimal text but sent as hex; day "25" becomes "19". A
 			// non-numeric pair is sent as "00".
-			Int32.TryParse(this.ListValueWrite[i-1].Substring(2, 2), out t);
-			int m = 0;
-			Int32.TryParse(this.ListValueWrite[i-1].Substring(4, 2), out m);
+			Int32.TryParse(this.ListValueWrite[i-1].Substring(2, 2), out day);
+			int month = 0;
+			Int32.TryParse(this.ListValueWrite[i-1].Substring(4, 2), out month);
             string sd = null;
             if(IsART())
             {
                 // The type pair is copied unchanged, so ART write strings need 8 characters, or
                 // Substring throws.
-                string ty = this.ListValueWrite[i - 1].Substring(6, 2);
-                sd = this.ListValueWrite[i-1].Substring(0, 2) + t.ToString("X2") + m.ToString("X2") + ty;
+                string dayType = this.ListValueWrite[i - 1].Substring(6, 2);
+                sd = this.ListValueWrite[i-1].Substring(0, 2) + day.ToString("X2") + month.ToString("X2") + dayType;
             }
             else
             {
-                sd = this.ListValueWrite[i-1].Substring(0, 2) + t.ToString("X2") + m.ToString("X2");
+                sd = this.ListValueWrite[i-1].Substring(0, 2) + day.ToString("X2") + month.ToString("X2");
             }
 			dp.Data = sd;
 			this.AddPacs(dp);
@@ -355,21 +355,21 @@ public class Weeekend : Field
 		{
 			Packet dp = new Packet(this.DefaultPack);
 			dp.EnableWriteGroup = true ;
-			int t = 0 ;
+			int day = 0 ;
 			// Same conversion as Write: decimal day and month are re-encoded as two hex digits
 			// each.
-			Int32.TryParse(this.ListValueWrite[i-1].Substring(2, 2), out t);
-			int m = 0;
-			Int32.TryParse(this.ListValueWrite[i-1].Substring(4, 2), out m);
+			Int32.TryParse(this.ListValueWrite[i-1].Substring(2, 2), out day);
+			int month = 0;
+			Int32.TryParse(this.ListValueWrite[i-1].Substring(4, 2), out month);
             string sd = null;
             if (IsART())
             {
-                string tys = this.ListValueWrite[i - 1].Substring(6, 2);
-                sd = this.ListValueWrite[i - 1].Substring(0, 2) + t.ToString("X2") + m.ToString("X2") + tys;
+                string dayType = this.ListValueWrite[i - 1].Substring(6, 2);
+                sd = this.ListValueWrite[i - 1].Substring(0, 2) + day.ToString("X2") + month.ToString("X2") + dayType;
             }
             else
             {
-                sd = this.ListValueWrite[i - 1].Substring(0, 2) + t.ToString("X2") + m.ToString("X2");
+                sd = this.ListValueWrite[i - 1].Substring(0, 2) + day.ToString("X2") + month.ToString("X2");
             }
 			dp.Data = sd;
 			this.AddPacs(dp);
